@@ -1,0 +1,204 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Data.SqlClient;
+using ClassDefinitions;
+using ZalriViaIOMethods;
+
+namespace ZalriVia.DatabaseOperationsZalriViaCloud
+{
+    /// <summary>
+    /// Σ CLASS <see cref="FeaturesOperations"/>.
+    /// </summary>
+    public class FeaturesOperations
+    {
+        #region Methods
+        /// <summary>
+        /// Lists the requests visible to one user, each with subject, uploader, creation time and
+        /// attachment count but no body. Opens and closes its own connection, and returns an empty
+        /// array when no rows come back.
+        /// </summary>
+        public static FeaturesClass[] GetAllDealerFeaturesForUser(UserClass userClass)
+        {
+            List<FeaturesClass> features = new List<FeaturesClass>();
+
+            using (SqlConnection dPOfficeConnection = new SqlConnection(RemoteDatabaseStrings.ConnectionStringZalriViaOfficeDatabase))
+            {
+                dPOfficeConnection.Open();
+                // A user whose ID is exactly 1 is sent to the dealer procedure; every other ID
+                // uses the per-user procedure. Both read the same six columns in the same order.
+                if (userClass.ID == 1L)
+                {
+                    using (SqlCommand getFeaturesCommand = new SqlCommand("ZalriViaGetFeaturesForDealer", dPOfficeConnection))
+                    {
+                        getFeaturesCommand.CommandType = System.Data.CommandType.StoredProcedure;
+                        getFeaturesCommand.Parameters.Add("UserID", System.Data.SqlDbType.BigInt).Value = userClass.ID;
+                        using (SqlDataReader reader = getFeaturesCommand.ExecuteReader())
+                        {
+                            while (reader.Read())
+                            {
+                                // Columns by position: 0 ID, 1 subject, 2 uploader ID, 3 creation
+                                // time, 4 uploader name, 5 attachment count. A NULL in any of them
+                                // throws, since the typed getters are used without a null check.
+                                FeaturesClass features1 = new FeaturesClass(reader.GetInt64(0));
+                                features1.Subject = reader.GetString(1);
+                                // Every row is tagged as a feature whatever the server stores.
+                                features1.FeaturesType = TypeOfFeatures.Feature;
+                                features1.UserIDUploadeder = reader.GetInt64(2);
+                                features1.TimeMade = new ZalriViaTimeAndPlace.TimeDP.DateTimeDP(reader.GetDateTime(3));
+                                features1.UsernameOfUploader = reader.GetString(4);
+                                features1.Attachments = reader.GetInt32(5);
+                                features.Add(features1);
+                            }
+                        }
+                    }
+                }
+                else
+                {
+                    using (SqlCommand getFeaturesCommand = new SqlCommand("ZalriViaGetFeaturesForUser", dPOfficeConnection))
+                    {
+                        getFeaturesCommand.CommandType = System.Data.CommandType.StoredProcedure;
+                        getFeaturesCommand.Parameters.Add("UserID", System.Data.SqlDbType.BigInt).Value = userClass.ID;
+                        using (SqlDataReader reader = getFeaturesCommand.ExecuteReader())
+                        {
+                            while (reader.Read())
+                            {
+                                FeaturesClass features1 = new FeaturesClass(reader.GetInt64(0));
+                                features1.Subject = reader.GetString(1);
+                                features1.FeaturesType = TypeOfFeatures.Feature;
+                                features1.UserIDUploadeder = reader.GetInt64(2);
+                                features1.TimeMade = new ZalriViaTimeAndPlace.TimeDP.DateTimeDP(reader.GetDateTime(3));
+                                features1.UsernameOfUploader = reader.GetString(4);
+                                features1.Attachments = reader.GetInt32(5);
+                                features.Add(features1);
+                            }
+                        }
+                    }
+                }
+            }
+            return features.ToArray();
+        }
+
+        /// <summary>
+        /// Fills the body of one request in place, so it is passed by ref. The caller supplies an
+        /// already open connection and keeps ownership of it.
+        /// </summary>
+        public static void AddBodyToFeatures(ref FeaturesClass features, UserClass userClass, SqlConnection dPOfficeConnection)
+        {
+            using (SqlCommand getFeaturesCommand = new SqlCommand("ZalriViaGetBodyForFeatures", dPOfficeConnection))
+            {
+                getFeaturesCommand.CommandType = System.Data.CommandType.StoredProcedure;
+                getFeaturesCommand.Parameters.Add("ID", System.Data.SqlDbType.BigInt).Value = features.ID;
+                getFeaturesCommand.Parameters.Add("UserID", System.Data.SqlDbType.BigInt).Value = userClass.ID;
+                using (SqlDataReader reader = getFeaturesCommand.ExecuteReader())
+                {
+                    // When several rows come back the last one wins; when none come back the body
+                    // is left unchanged.
+                    while (reader.Read())
+                    {
+                        features.Body = reader.GetString(0);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Stores one request, then its attachments, and returns the new ID from the server. The
+        /// two steps are not in a transaction, so a failed file read or insert leaves the request
+        /// saved with only part of its attachments.
+        /// </summary>
+        public static long InsertFeatures(FeaturesClass featuresClass, List<string> attachmentPaths, long userIDUploader)
+        {
+            long ID = 0;
+            using (SqlConnection dPOfficeConnection = new SqlConnection(RemoteDatabaseStrings.ConnectionStringZalriViaOfficeDatabase))
+            {
+                dPOfficeConnection.Open();
+                using (SqlCommand getFeaturesCommand = new SqlCommand("ZalriViaInsertFeatures", dPOfficeConnection))
+                {
+                    getFeaturesCommand.CommandType = System.Data.CommandType.StoredProcedure;
+                    getFeaturesCommand.Parameters.Add("ID", System.Data.SqlDbType.BigInt);
+                    getFeaturesCommand.Parameters["ID"].Direction = System.Data.ParameterDirection.Output;
+                    getFeaturesCommand.Parameters.Add("Subject", System.Data.SqlDbType.NVarChar).Value = featuresClass.Subject;
+                    getFeaturesCommand.Parameters.Add("Body", System.Data.SqlDbType.NVarChar).Value = featuresClass.Body;
+                    getFeaturesCommand.Parameters.Add("UserID", System.Data.SqlDbType.BigInt).Value = userIDUploader;
+                    getFeaturesCommand.ExecuteNonQuery();
+                    // The ID must be read after execution, because only then does the output
+                    // parameter hold the value the procedure assigned.
+                    ID = (long)getFeaturesCommand.Parameters["ID"].Value;
+                }
+                using (SqlCommand getFeaturesCommand = new SqlCommand("ZalriViaInsertAttachments", dPOfficeConnection))
+                {
+                    getFeaturesCommand.CommandType = System.Data.CommandType.StoredProcedure;
+                    getFeaturesCommand.Parameters.Add("ID", System.Data.SqlDbType.BigInt).Value = ID;
+                    // The command and its parameters are built once and reused; only the name and
+                    // data values change for each file.
+                    getFeaturesCommand.Parameters.Add("AttachmentName", System.Data.SqlDbType.NVarChar);
+                    getFeaturesCommand.Parameters.Add("AttachmentData", System.Data.SqlDbType.VarBinary);
+                    // An empty list inserts no attachments, while a null list throws only after
+                    // the request row is already saved.
+                    for (int i = 0; i < attachmentPaths.Count; i++)
+                    {
+                        // Only the file name is stored, so "C:\docs\a.png" is saved as "a.png".
+                        getFeaturesCommand.Parameters["AttachmentName"].Value = Path.GetFileName(attachmentPaths[i]);
+                        getFeaturesCommand.Parameters["AttachmentData"].Value = FileMethods.ReadAllBytes(attachmentPaths[i]);
+                        getFeaturesCommand.ExecuteNonQuery();
+                    }
+                }
+            }
+            return ID;
+        }
+
+        public static string[] GetAttachmentNames(FeaturesClass featuresClass)
+        {
+            List<string> attachmentNames = new List<string>();
+            using (SqlConnection dPOfficeConnection = new SqlConnection(RemoteDatabaseStrings.ConnectionStringZalriViaOfficeDatabase))
+            {
+                dPOfficeConnection.Open();
+                using (SqlCommand getFeaturesCommand = new SqlCommand("ZalriViaGetAttachmentNames", dPOfficeConnection))
+                {
+                    getFeaturesCommand.CommandType = System.Data.CommandType.StoredProcedure;
+                    getFeaturesCommand.Parameters.Add("ID", System.Data.SqlDbType.BigInt).Value = featuresClass.ID;
+
+                    using (SqlDataReader reader = getFeaturesCommand.ExecuteReader())
+                    {
+                        while (reader.Read())
+                        {
+                            attachmentNames.Add(reader.GetString(0));
+                        }
+                    }
+                }
+            }
+            return attachmentNames.ToArray();
+        }
+
+        /// <summary>
+        /// Returns the bytes of one named attachment, or an empty array when no row matches.
+        /// </summary>
+        public static byte[] GetAttachmentData(FeaturesClass features, string attachmentName)
+        {
+            List<byte> attachmentData = new List<byte>();
+            using (SqlConnection dPOfficeConnection = new SqlConnection(RemoteDatabaseStrings.ConnectionStringZalriViaOfficeDatabase))
+            {
+                dPOfficeConnection.Open();
+                using (SqlCommand getFeaturesCommand = new SqlCommand("ZalriViaGetAttachmentData", dPOfficeConnection))
+                {
+                    getFeaturesCommand.CommandType = System.Data.CommandType.StoredProcedure;
+                    getFeaturesCommand.Parameters.Add("ID", System.Data.SqlDbType.BigInt).Value = features.ID;
+                    getFeaturesCommand.Parameters.Add("AttachmentName", System.Data.SqlDbType.NVarChar).Value = attachmentName;
+
+                    using (SqlDataReader reader = getFeaturesCommand.ExecuteReader())
+                    {
+                        while (reader.Read())
+                        {
+                            // Clearing keeps only the last row's bytes, so a duplicate name yields
+                            // one file rather than the two joined together.
+                            attachmentData.Clear();
+                            attachmentData.AddRange((byte[])reader.GetValue(0));
+                        }
+                    }
+                }
+            }
+            return attachmentData.ToArray();
+        }
+        #endregion
+    }
+}
