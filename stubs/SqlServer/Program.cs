@@ -25,6 +25,7 @@ namespace SqlServerStandIn
                 new Thread(() =>
                 {
                     try { new Session(client, connectionString).Run(); }
+                    catch (System.IO.IOException e) { Console.WriteLine("Client connection lost: " + e.Message); }
                     catch (Exception e) { Console.WriteLine("Connection ended: " + e); }
                 }) { IsBackground = true }.Start();
             }

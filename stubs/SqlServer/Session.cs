@@ -14,7 +14,7 @@ namespace SqlServerStandIn
 {
     class Session
     {
-        const byte SqlBatch = 0x01, Rpc = 0x03, Attention = 0x06, TransactionManager = 0x0E, Login7 = 0x10, PreLogin = 0x12;
+        const byte SqlBatch = 0x01, Rpc = 0x03, Attention = 0x06, Login7 = 0x10, PreLogin = 0x12;
         static readonly Regex ProcedureNameOnly = new Regex(@"^\s*(?:\[?dbo\]?\.)?\[?([A-Za-z_][A-Za-z0-9_]*)\]?\s*;?\s*$");
 
         readonly TcpClient client;
@@ -58,11 +58,6 @@ namespace SqlServerStandIn
                         case Rpc: RunRpc(payload); break;
                         case Attention:
                             writer.Done(TdsToken.Done, TdsToken.DoneAttention, 0, 0);
-                            writer.EndMessage();
-                            break;
-                        case TransactionManager:
-                            writer.Error(40000, "Transactions are not supported by the SQL Server stand-in.", "");
-                            writer.Done(TdsToken.Done, TdsToken.DoneError, 0, 0);
                             writer.EndMessage();
                             break;
                         default:
@@ -149,7 +144,7 @@ namespace SqlServerStandIn
         {
             var r = new PayloadReader(payload, SkipAllHeaders(payload));
             int nameLength = r.UShort();
-            string procedure = nameLength == 0xFFFF ? "sp_" + r.UShort() : r.Unicode(nameLength);
+            string procedure = r.Unicode(nameLength);
             r.UShort(); // option flags
             var parameters = new List<Parameter>();
             try
