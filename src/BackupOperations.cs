@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using System.Data;
 using ZalriViaIOMethods;
 using ZalriViaTimeAndPlace.TimeDP;
-using ZalriViaIOMethods.ProgressbarHelper;
+using static ZalriViaIOMethods.ProgressbarHelper;
 using ClassDefinitions;
 using ClassDefinitions.CommonStructs;
 namespace ZalriVia.DatabaseOperationsZalriViaCloud

@@ -1,6 +1,6 @@
 using System;
 using System.Data.SqlClient;
-using ZalriVia.ZalriViaTimeAndPlace;
+using TimeDP = ZalriViaTimeAndPlace.TimeDP;
 using Microsoft.Win32;
 using ClassDefinitions;
 

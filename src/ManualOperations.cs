@@ -4,7 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using ClassDefinitions;
 using ZalriViaIOMethods;
-using ZalriViaTimeAndPlace;
+using TimeDP = ZalriViaTimeAndPlace.TimeDP;
 
 namespace ZalriVia.DatabaseOperationsZalriViaCloud
 {

@@ -5,7 +5,7 @@ using System.Data.SqlClient;
 using System.Text;
 using ClassDefinitions;
 using ZalriViaIOMethods;
-using ZalriViaTimeAndPlace;
+using TimeDP = ZalriViaTimeAndPlace.TimeDP;
 
 namespace ZalriVia.DatabaseOperationsZalriViaCloud
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using ZalriVia.ClassDefinitions;
+using ClassDefinitions;
 using System.Data.SqlClient;
 using ZalriViaIOMethods;
 using ZalriViaStringMethods;

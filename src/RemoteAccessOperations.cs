@@ -1,4 +1,4 @@
-using ZalriVia.ClassDefinitions;
+using ClassDefinitions;
 using System.Windows.Forms;
 using System.Data.SqlClient;
 using ZalriViaIOMethods;

@@ -1,0 +1,9 @@
+namespace ClassDefinitions
+{
+    /// <summary>
+    /// The settings of one machine found in a backup. The library only hands these on.
+    /// </summary>
+    public class CoordinateControlClass
+    {
+    }
+}

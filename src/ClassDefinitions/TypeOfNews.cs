@@ -1,0 +1,11 @@
+namespace ClassDefinitions
+{
+    /// <summary>
+    /// The kind of news item.
+    /// </summary>
+    public enum TypeOfNews : short
+    {
+        News = 0,
+        DealerNews = 1
+    }
+}

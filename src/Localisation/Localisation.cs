@@ -1,0 +1,5 @@
+// The namespace of the program's translations. The library uses nothing from it yet; the
+// hardware operations import it.
+namespace Localisation
+{
+}
