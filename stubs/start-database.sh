@@ -39,12 +39,13 @@ done
 grep -qE "^127\.0\.0\.1[[:space:]]+$database\$" /etc/hosts || echo "127.0.0.1 $database" >> /etc/hosts
 
 listening() { (exec 3<>/dev/tcp/127.0.0.1/1433) 2>/dev/null; }
-if [ "${RESTART:-0}" = 1 ] && [ -f "$pidfile" ]; then
-    kill "$(cat "$pidfile")" 2>/dev/null || true
+if [ "${RESTART:-0}" = 1 ] && [ -f "$pidfile" ] && grep -qs SqlServer.dll "/proc/$(cat "$pidfile")/cmdline"; then
+    kill "$(cat "$pidfile")"
     for _ in $(seq 20); do listening || break; sleep 0.5; done
 fi
 if ! listening; then
-    dotnet build "$repo/stubs/SqlServer/SqlServer.csproj" -c Release -o /tmp/sqlserver-standin -v quiet -nologo >/dev/null
+    dotnet build "$repo/stubs/SqlServer/SqlServer.csproj" -c Release -o /tmp/sqlserver-standin -v quiet -nologo \
+        > /tmp/sqlserver-standin-build.log || { cat /tmp/sqlserver-standin-build.log >&2; exit 1; }
     nohup dotnet /tmp/sqlserver-standin/SqlServer.dll > "$log" 2>&1 &
     echo $! > "$pidfile"
     for _ in $(seq 60); do listening && break; sleep 0.5; done
