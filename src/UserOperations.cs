@@ -38,7 +38,7 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
                         {
                             while (dataReader.Read())
                             {
-                                if (dataReader.GetBoolean(0) == false)
+                                if (dataReader.GetBoolean(Indexes.User.Deleted) == false)
                                     usersList.Add(users[i]);
                             }
                         }
