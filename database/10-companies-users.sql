@@ -196,7 +196,7 @@ BEGIN
        OR c.ID IN (SELECT a.CompanyIDGivingAccess FROM AccessRightsCompany a WHERE a.CompanyIDGettingAccess = CompanyID);
 END //
 
--- As above, only the dealers (CompanyType 0, CompanyType.Dealer).
+-- As above, only the dealers (CompanyType 1, CompanyType.Dealer).
 DROP PROCEDURE IF EXISTS ZalriViaCompaniesAllDealersThatCompanyIDCanSeeGet //
 CREATE PROCEDURE ZalriViaCompaniesAllDealersThatCompanyIDCanSeeGet(IN CompanyID BIGINT)
 BEGIN
@@ -204,7 +204,7 @@ BEGIN
         SELECT c.ID FROM Companies c WHERE c.ID = CompanyID
         UNION SELECT s.ID FROM Companies s JOIN Tree t ON s.CreatedByCompanyID = t.ID)
     SELECT c.ID, c.Name, c.Country, c.CompanyType FROM Companies c
-    WHERE c.CompanyType = 0
+    WHERE c.CompanyType = 1
       AND (c.ID IN (SELECT t.ID FROM Tree t)
        OR c.ID IN (SELECT a.CompanyIDGivingAccess FROM AccessRightsCompany a WHERE a.CompanyIDGettingAccess = CompanyID));
 END //
@@ -250,17 +250,19 @@ BEGIN
     SELECT n AS NumberOfCompanies;
 END //
 
+-- Counts over the tables of the later files (sites, plans, documentation, kits, backups, devices).
 DROP PROCEDURE IF EXISTS ZalriViaCompanyStatsGet //
 CREATE PROCEDURE ZalriViaCompanyStatsGet(IN CompanyID BIGINT)
 BEGIN
-    DECLARE sites INT;
-    DECLARE planFiles INT DEFAULT 0;
-    DECLARE documentations INT DEFAULT 0;
-    DECLARE kits INT DEFAULT 0;
-    DECLARE backups INT DEFAULT 0;
-    DECLARE measuringDevices INT DEFAULT 0;
-    DECLARE users INT;
+    DECLARE sites, planFiles, documentations, kits, backups, measuringDevices, users INT;
     SELECT COUNT(*) INTO sites FROM Sites s WHERE s.CompanyID = CompanyID;
+    SELECT COUNT(*) INTO planFiles FROM Plans p JOIN Sites s ON s.ID = p.SiteID WHERE s.CompanyID = CompanyID;
+    SELECT COUNT(*) INTO documentations FROM Documentations d JOIN Sites s ON s.ID = d.SiteID
+        WHERE s.CompanyID = CompanyID;
+    SELECT COUNT(*) INTO kits FROM Kits k WHERE k.CompanyID = CompanyID;
+    SELECT COUNT(*) INTO backups FROM Backups b WHERE b.CompanyID = CompanyID;
+    SELECT COUNT(DISTINCT m.MeasuringDeviceID) INTO measuringDevices FROM SiteMeasuringDevices m
+        JOIN Sites s ON s.ID = m.SiteID WHERE s.CompanyID = CompanyID;
     SELECT COUNT(*) INTO users FROM Users u WHERE u.CompanyID = CompanyID AND u.Deleted = FALSE;
     SELECT sites, planFiles, documentations, kits, backups, measuringDevices, users;
 END //
