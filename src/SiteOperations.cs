@@ -1971,7 +1971,7 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
         {
             byte[] physicalFile = GetCorrectionLog(correctionLogToExport, progressWatcher);
 
-            string fileName = directoryName + @"\" + correctionLogToExport.CoordinatorSerial + "dplf";
+            string fileName = directoryName + @"\" + correctionLogToExport.CoordinatorSerial + ".dplf";
             FileMethods.WriteAllBytes(fileName, physicalFile);
         }
 
