@@ -291,7 +291,7 @@ END //
 DROP PROCEDURE IF EXISTS GetAccessRights //
 CREATE PROCEDURE GetAccessRights(IN AccessRightID BIGINT)
 BEGIN
-    SELECT u.SiteAdministration, u.UpLoadPlanFiles, u.UserAdministration, u.CompanyAdministration,
+    SELECT u.ID AS AccessRightID, u.SiteAdministration, u.UpLoadPlanFiles, u.UserAdministration, u.CompanyAdministration,
         u.UpdatesAdministration, u.UpLoadDocumentation, u.ReadFiles
     FROM Users u WHERE u.ID = AccessRightID;
 END //
