@@ -161,7 +161,7 @@ BEGIN
         PhoneNumber, HomePage, Deleted, TimeCreated, CreatedByCompanyID, CompanyType)
     VALUES (IFNULL(CompanyName, ''), IFNULL(CountryID, ''), IFNULL(AddressLineOne, ''), IFNULL(AddressLineTwo, ''),
         IFNULL(AddressLineThree, ''), IFNULL(EMailAddress, ''), IFNULL(PhoneNumber, ''), IFNULL(HomePage, ''),
-        IFNULL(Deleted, FALSE), UTC_TIMESTAMP(), IFNULL(CreatedByCompanyID, 0), IFNULL(CompanyType, 0));
+        Deleted, UTC_TIMESTAMP(), CreatedByCompanyID, CompanyType);
 END //
 
 DROP PROCEDURE IF EXISTS ZalriViaCompanyUpdate //
@@ -174,7 +174,7 @@ BEGIN
         c.AddressLineOne = IFNULL(AddressLineOne, ''), c.AddressLineTwo = IFNULL(AddressLineTwo, ''),
         c.AddressLineThree = IFNULL(AddressLineThree, ''), c.EMailAddress = IFNULL(EMailAddress, ''),
         c.HomePage = IFNULL(HomePage, ''), c.PhoneNumber = IFNULL(PhoneNumber, ''),
-        c.Deleted = IFNULL(Deleted, FALSE), c.CompanyType = IFNULL(CompanyType, 0)
+        c.Deleted = Deleted, c.CompanyType = CompanyType
     WHERE c.ID = CompanyID;
 END //
 
@@ -184,29 +184,30 @@ BEGIN
     SELECT c.ID, c.Name, c.Country, c.CompanyType FROM Companies c WHERE c.Name = CompanyName;
 END //
 
--- The company, its sub-companies (at any depth) and the companies that gave it access.
+-- The company, its sub-companies (at any depth) and the companies that gave it access; with
+-- OnlyDealers only the dealers among them (CompanyType 1, CompanyType.Dealer).
+DROP PROCEDURE IF EXISTS CompaniesThatCompanyIDCanSee //
+CREATE PROCEDURE CompaniesThatCompanyIDCanSee(IN CompanyID BIGINT, IN OnlyDealers BOOLEAN)
+BEGIN
+    WITH RECURSIVE Tree (ID) AS (
+        SELECT c.ID FROM Companies c WHERE c.ID = CompanyID
+        UNION SELECT s.ID FROM Companies s JOIN Tree t ON s.CreatedByCompanyID = t.ID)
+    SELECT c.ID, c.Name, c.Country, c.CompanyType FROM Companies c
+    WHERE (c.CompanyType = 1 OR NOT OnlyDealers)
+      AND (c.ID IN (SELECT t.ID FROM Tree t)
+       OR c.ID IN (SELECT a.CompanyIDGivingAccess FROM AccessRightsCompany a WHERE a.CompanyIDGettingAccess = CompanyID));
+END //
+
 DROP PROCEDURE IF EXISTS ZalriViaCompaniesAllThatCompanyIDCanSeeGet //
 CREATE PROCEDURE ZalriViaCompaniesAllThatCompanyIDCanSeeGet(IN CompanyID BIGINT)
 BEGIN
-    WITH RECURSIVE Tree (ID) AS (
-        SELECT c.ID FROM Companies c WHERE c.ID = CompanyID
-        UNION SELECT s.ID FROM Companies s JOIN Tree t ON s.CreatedByCompanyID = t.ID)
-    SELECT c.ID, c.Name, c.Country, c.CompanyType FROM Companies c
-    WHERE c.ID IN (SELECT t.ID FROM Tree t)
-       OR c.ID IN (SELECT a.CompanyIDGivingAccess FROM AccessRightsCompany a WHERE a.CompanyIDGettingAccess = CompanyID);
+    CALL CompaniesThatCompanyIDCanSee(CompanyID, FALSE);
 END //
 
--- As above, only the dealers (CompanyType 1, CompanyType.Dealer).
 DROP PROCEDURE IF EXISTS ZalriViaCompaniesAllDealersThatCompanyIDCanSeeGet //
 CREATE PROCEDURE ZalriViaCompaniesAllDealersThatCompanyIDCanSeeGet(IN CompanyID BIGINT)
 BEGIN
-    WITH RECURSIVE Tree (ID) AS (
-        SELECT c.ID FROM Companies c WHERE c.ID = CompanyID
-        UNION SELECT s.ID FROM Companies s JOIN Tree t ON s.CreatedByCompanyID = t.ID)
-    SELECT c.ID, c.Name, c.Country, c.CompanyType FROM Companies c
-    WHERE c.CompanyType = 1
-      AND (c.ID IN (SELECT t.ID FROM Tree t)
-       OR c.ID IN (SELECT a.CompanyIDGivingAccess FROM AccessRightsCompany a WHERE a.CompanyIDGettingAccess = CompanyID));
+    CALL CompaniesThatCompanyIDCanSee(CompanyID, TRUE);
 END //
 
 -- The company itself and its sub-companies at any depth.
@@ -350,10 +351,10 @@ BEGIN
     VALUES (IFNULL(FirstName, ''), IFNULL(FamilyName, ''), IFNULL(Country, ''), IFNULL(AddressLineOne, ''),
         IFNULL(AddressLineTwo, ''), IFNULL(AddressLineThree, ''), IFNULL(EMailAdress, ''),
         IFNULL(OfficePhoneNumber, ''), IFNULL(CellPhoneNumber, ''), Username, IFNULL(Password, ''), CompanyID,
-        IFNULL(UserType, 0), IFNULL(AdministrativeContactPerson, FALSE), IFNULL(TechnicalContactPerson, FALSE),
-        IFNULL(Deleted, FALSE), UTC_TIMESTAMP(), IFNULL(SiteAdministration, FALSE), IFNULL(UpLoadPlanFiles, FALSE),
-        IFNULL(UserAdministration, FALSE), IFNULL(CompanyAdministration, FALSE),
-        IFNULL(ProgramUpdateAdministration, FALSE), IFNULL(UpLoadDocumentation, FALSE), IFNULL(ReadFiles, FALSE));
+        UserType, AdministrativeContactPerson, TechnicalContactPerson,
+        Deleted, UTC_TIMESTAMP(), SiteAdministration, UpLoadPlanFiles,
+        UserAdministration, CompanyAdministration,
+        ProgramUpdateAdministration, UpLoadDocumentation, ReadFiles);
 END //
 
 DROP PROCEDURE IF EXISTS DeleteUser //
@@ -378,15 +379,15 @@ BEGIN
         u.AddressLineTwo = IFNULL(AddressLineTwo, ''), u.AddressLineThree = IFNULL(AddressLineThree, ''),
         u.EMailAdress = IFNULL(EMailAdress, ''), u.CellPhoneNumber = IFNULL(CellPhoneNumber, ''),
         u.OfficePhoneNumber = IFNULL(OfficePhoneNumber, ''), u.UserName = Username,
-        u.Password = IFNULL(Password, ''), u.CompanyID = CompanyID, u.UserType = IFNULL(UserType, 0),
-        u.AdministrativeContactPerson = IFNULL(AdministrativeContactPerson, FALSE),
-        u.TechnicalContactPerson = IFNULL(TechnicalContactPerson, FALSE), u.Deleted = IFNULL(Deleted, FALSE),
-        u.SiteAdministration = IFNULL(SiteAdministration, FALSE), u.UpLoadPlanFiles = IFNULL(UpLoadPlanFiles, FALSE),
-        u.UpLoadDocumentation = IFNULL(UpLoadDocumentation, FALSE),
-        u.UserAdministration = IFNULL(UserAdministration, FALSE),
-        u.CompanyAdministration = IFNULL(CompanyAdministration, FALSE),
-        u.UpdatesAdministration = IFNULL(ProgramUpdateAdministration, FALSE), u.ReadFiles = IFNULL(ReadFiles, FALSE),
-        u.NumberOfTimesLoggedIn = IFNULL(NumberOfTimesLoggedIn, 0)
+        u.Password = IFNULL(Password, ''), u.CompanyID = CompanyID, u.UserType = UserType,
+        u.AdministrativeContactPerson = AdministrativeContactPerson,
+        u.TechnicalContactPerson = TechnicalContactPerson, u.Deleted = Deleted,
+        u.SiteAdministration = SiteAdministration, u.UpLoadPlanFiles = UpLoadPlanFiles,
+        u.UpLoadDocumentation = UpLoadDocumentation,
+        u.UserAdministration = UserAdministration,
+        u.CompanyAdministration = CompanyAdministration,
+        u.UpdatesAdministration = ProgramUpdateAdministration, u.ReadFiles = ReadFiles,
+        u.NumberOfTimesLoggedIn = NumberOfTimesLoggedIn
     WHERE u.ID = UserID;
 END //
 
