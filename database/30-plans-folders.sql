@@ -99,6 +99,7 @@ BEGIN
     WHERE p.SiteID = siteID;
 END //
 
+-- For a site without a folder structure: all its plans, in one list.
 DROP PROCEDURE IF EXISTS SelectPlansOnSiteRoot //
 CREATE PROCEDURE SelectPlansOnSiteRoot(IN siteID BIGINT)
 BEGIN

@@ -133,6 +133,7 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud.Tests
                 FileStruct[] written = AdministratorOperations.GetZalriViaSoftwareUpdateFiles(updateID, 1, new ProgressbarHelper.ProgressWatcher(), regularWindows);
 
                 Assert.Equal(bytes, File.ReadAllBytes(written.Single().FullPath));
+                File.Delete(written.Single().FullPath);
             }
         }
     }
