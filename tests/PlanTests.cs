@@ -61,14 +61,16 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud.Tests
         [Fact]
         public void UploadedPlanIsListedAndReplacedPlanGivesNewBytes()
         {
-            byte[] bytes = { 1, 2, 3, 4 };
+            // Larger than one network packet and one read of the blob reader.
+            byte[] bytes = new byte[300000];
+            new Random(6).NextBytes(bytes);
             PlanClass plan = UploadPlan(site, user.ID, bytes);
 
             Assert.Equal(site.ID, plan.SiteID);
             Assert.Equal(".dxf", plan.FileExtension);
             Assert.Equal(user.Username, plan.UsernameOfUploader);
             Assert.False(plan.InFolderSystem);
-            Assert.Equal(4.0 / 1048576, plan.SizeMegaBytes);
+            Assert.Equal(300000.0 / 1048576, plan.SizeMegaBytes);
             Assert.Equal(bytes, SiteOperations.GetPlanFileByteArray(plan.ID, new ProgressbarHelper.ProgressWatcher()));
 
             byte[] newBytes = { 9, 8, 7 };
