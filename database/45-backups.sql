@@ -206,7 +206,8 @@ BEGIN
     SELECT DISTINCT m.MachineName, m.MachineType FROM Machines m ORDER BY m.MachineName;
 END //
 
--- Every backup with its machines; a backup not yet read for machines has one unnamed machine.
+-- Every backup with its machines; a backup not yet read for machines has one unnamed machine, whose name starts
+-- with RemoteDatabaseStrings.StringUnnamedMachinePrefix ("Unnamed").
 DROP PROCEDURE IF EXISTS UserMachinesGettAll //
 CREATE PROCEDURE UserMachinesGettAll()
 BEGIN
