@@ -181,12 +181,13 @@ BEGIN
     CALL MessagesUnreadCount(UserID, MachineID);
 END //
 
--- Marks every message that reaches the user as read.
+-- Marks every message that reaches the user as read, and stamps the user's LastTimeMessagesRead.
 DROP PROCEDURE IF EXISTS UserHasReadMessages //
 CREATE PROCEDURE UserHasReadMessages(IN UserID BIGINT)
 BEGIN
     INSERT IGNORE INTO MessagesRead (MessageID, UserID, TimeRead)
     SELECT m.ID, UserID, UTC_TIMESTAMP() FROM Messages m WHERE MessageReachesUser(m.ID, UserID, NULL);
+    UPDATE Users u SET u.LastTimeMessagesRead = UTC_TIMESTAMP() WHERE u.ID = UserID;
 END //
 
 DROP PROCEDURE IF EXISTS GetMessageUserRead //
