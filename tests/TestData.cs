@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Data.SqlClient;
 using ClassDefinitions;
 
@@ -68,6 +69,24 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud.Tests
             UserOperations.IsUserNamePresent(user.Username, ref userID);
             user.ID = userID;
             return user;
+        }
+
+        /// <summary>
+        /// A site of the company with the class's default settings, its ID found through the list of
+        /// sites the company's users may open.
+        /// </summary>
+        public static SiteClass NewSite(long companyID)
+        {
+            SiteClass site = new SiteClass();
+            site.Name = Unique("Site");
+            site.CompanyID = companyID;
+            SiteOperations.CreateNewSite(site);
+
+            using (SqlConnection connection = OpenConnection())
+            {
+                return SiteOperations.GetAllSitesWhereUserHaveAccessrights(new UserClass(companyID, 0), connection)
+                    .Single(s => s.Name == site.Name);
+            }
         }
     }
 }
