@@ -186,7 +186,7 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud.Tests
 
             using (SqlConnection connection = TestData.OpenConnection())
             {
-                SiteClass[] sites = { new SiteClass { CompanyID = company.ID } };
+                SiteClass[] sites = { TestData.NewSite(company.ID) };
                 Assert.Equal(new[] { company.Name }, CompanyOperations.GetCompanyNamesFromID(sites, connection));
             }
         }
@@ -226,9 +226,11 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud.Tests
             Assert.Equal(IDs(company.ID, sub.ID, customer.ID), IDs(CompanyOperations.GetAllCompaniesWhereUserCanGiveAccessrights(user)));
 
             TestData.NewUser(company.ID);
+            TestData.NewSite(sub.ID);
             CompanyClass[] companies = { company, sub };
             CompanyOperations.GetCompanyStats(ref companies);
             Assert.Equal(new[] { 2, 0 }, companies.Select(c => c.CompanyStats.NumberOfUsers));
+            Assert.Equal(new[] { 0, 1 }, companies.Select(c => c.CompanyStats.NumberOfSites));
         }
 
         [Fact]
@@ -263,7 +265,7 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud.Tests
         public void DirectGrantGivesTheRightOnASiteOfTheGrantingCompany()
         {
             CompanyClass owner = TestData.NewCompany();
-            SiteClass site = new SiteClass { CompanyID = owner.ID };
+            SiteClass site = TestData.NewSite(owner.ID);
             UserClass user = NewUserWithoutRights(TestData.NewCompany().ID);
             AccessOperations.CreateNewAccessRightsUser(owner.ID, user.ID, new AccessRightsClass { UpLoadPlanFiles = true });
 
@@ -271,7 +273,7 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud.Tests
             Assert.True(onSite.UpLoadPlanFiles);
             Assert.False(onSite.SiteAdministration);
 
-            SiteClass otherSite = new SiteClass { CompanyID = TestData.NewCompany().ID };
+            SiteClass otherSite = TestData.NewSite(TestData.NewCompany().ID);
             Assert.False(AccessOperations.GetAccessRightsOfUserOnParticularSite(user, otherSite).UpLoadPlanFiles);
         }
 
@@ -279,7 +281,7 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud.Tests
         public void CompanyGrantPassesOnlyRightsTheUserHoldsInTheOwnCompany()
         {
             CompanyClass owner = TestData.NewCompany();
-            SiteClass site = new SiteClass { CompanyID = owner.ID };
+            SiteClass site = TestData.NewSite(owner.ID);
             CompanyClass userCompany = TestData.NewCompany();
             AccessOperations.CreateNewAccessRightsCompany(owner.ID, userCompany.ID, new AccessRightsClass { SiteAdministration = true, UpLoadPlanFiles = true });
 
