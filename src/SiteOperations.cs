@@ -644,7 +644,7 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
                 int fileNumber = 0;
                 while (System.IO.File.Exists(filePath))
                 {
-                    fileNames[i] = fileNames[i].Replace(' ' + fileNumber.ToString() + ')', string.Empty);
+                    fileNames[i] = fileNames[i].Replace(" (" + fileNumber.ToString() + ')', string.Empty);
                     fileNumber++;
 
                     string fileNameWithoutEnd = System.IO.Path.GetFileNameWithoutExtension(fileNames[i]);
@@ -654,7 +654,7 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
                     }
                     else
                     {
-                        fileNames[i] = fileNames[i].Replace(fileNameWithoutEnd, (fileNameWithoutEnd + ' ' + fileNumber.ToString() + ')'));
+                        fileNames[i] = fileNames[i].Replace(fileNameWithoutEnd, (fileNameWithoutEnd + " (" + fileNumber.ToString() + ')'));
                     }
 
                     filePath = folderPath + @"\" + fileNames[i];
@@ -1411,13 +1411,12 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
                 folderStructureClass.GetIdsOfSubFolders(folders[i].ID, ref listOfFolderID);
 
                 StringBuilder stb = new StringBuilder();
-                stb.Append(folderPath);
-                // Each folder name is appended to the path built so far. The order of
-                // listOfFolderID therefore decides the nesting of the created directories.
+                // Each folder is created at its own path below the chosen folder.
                 for (int j = 0; j < listOfFolderID.Count; j++)
                 {
-                    stb.Append(folderStructureClass.GetNameFromID(listOfFolderID[j]));
-                    stb.Append('\\');
+                    stb.Clear();
+                    stb.Append(folderPath);
+                    stb.Append(folderStructureClass.GetPathWhenExportingOneFolder(listOfFolderID[j], folders[i].ID));
                     EnsureInsideFolder(folderPath, stb.ToString());
                     if (!System.IO.Directory.Exists(stb.ToString()))
                     {

@@ -119,12 +119,14 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud.Tests
             PlanClass inLeaf = PlanTests.UploadPlan(site, user.ID, new byte[] { 4, 5 }, structure.ID, 3);
             PlanClass topLevel = PlanTests.UploadPlan(site, user.ID, new byte[] { 6 });
             string folder = PlanTests.NewFolder();
+            structure.Folders.Add(Folder(5, "Empty", 2));
 
             SiteOperations.ExportFolderAndPlans(new[] { inLeaf }, new[] { topLevel }, new[] { structure.Folders[1] }, structure, folder, new ProgressbarHelper.ProgressWatcher());
 
             Assert.Equal(new byte[] { 4, 5 }, File.ReadAllBytes(Path.Combine(folder, "Sub", "Leaf", inLeaf.Name + ".dxf")));
             Assert.Equal(new byte[] { 6 }, File.ReadAllBytes(Path.Combine(folder, topLevel.Name + ".dxf")));
-            Assert.False(Directory.Exists(Path.Combine(folder, "Top")));
+            Assert.Equal(new[] { "Sub", Path.Combine("Sub", "Empty"), Path.Combine("Sub", "Leaf") },
+                Directory.GetDirectories(folder, "*", SearchOption.AllDirectories).Select(d => d.Substring(folder.Length + 1)).OrderBy(d => d, System.StringComparer.Ordinal));
         }
     }
 }

@@ -210,10 +210,11 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud.Tests
             string existing = NewFile(folder, "report.pdf", new byte[] { 1 });
 
             SiteOperations.ExportDocumentation(SiteOperations.GetAllDocumentations(site.ID), folder, new ProgressbarHelper.ProgressWatcher());
+            SiteOperations.ExportDocumentation(SiteOperations.GetAllDocumentations(site.ID), folder, new ProgressbarHelper.ProgressWatcher());
 
             Assert.Equal(new byte[] { 1 }, File.ReadAllBytes(existing));
-            string written = Directory.GetFiles(folder).Single(f => f != existing);
-            Assert.Equal(new byte[] { 7, 7 }, File.ReadAllBytes(written));
+            Assert.Equal(new[] { "report (1).pdf", "report (2).pdf", "report.pdf" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
+            Assert.Equal(new byte[] { 7, 7 }, File.ReadAllBytes(Path.Combine(folder, "report (2).pdf")));
         }
     }
 }

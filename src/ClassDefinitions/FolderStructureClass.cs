@@ -109,15 +109,6 @@ namespace ClassDefinitions
             return topFolderID;
         }
 
-        /// <summary>
-        /// The name of the folder, or an empty string when the structure has no such folder.
-        /// </summary>
-        public string GetNameFromID(long folderID)
-        {
-            FolderStructure folder = Find(folderID);
-            return folder == null ? string.Empty : folder.Name;
-        }
-
         private FolderStructure Find(long folderID)
         {
             foreach (FolderStructure folder in Folders)
