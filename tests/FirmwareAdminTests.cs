@@ -90,7 +90,25 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud.Tests
             information[GnssRoverComponent.Receiver] = new GnssRoverComponentInformation { ComponentId = GnssRoverComponentId.Receiver, CurrentFirmwareVersion = "5.1" };
             information[GnssRoverComponent.Modem] = new GnssRoverComponentInformation { ComponentId = GnssRoverComponentId.Modem, CurrentFirmwareVersion = "5.2" };
 
-            AdministratorOperations.FirmwareUpgraded(TestData.Unique("Rover"), information);
+            string rover = TestData.Unique("Rover");
+            AdministratorOperations.FirmwareUpgraded(rover, information);
+
+            using (SqlConnection connection = TestData.OpenConnection())
+            using (SqlCommand command = new SqlCommand("SELECT l.HardwareModel, l.FirmwareVersionNumber, u.TimeUpgraded FROM FirmwareUpgrades u " +
+                "JOIN FirmwareUpgradeList l ON l.FirmwareUpgradeID = u.ID WHERE u.RoverSerialNumber = @rover ORDER BY l.HardwareModel", connection))
+            {
+                command.Parameters.AddWithValue("@rover", rover);
+                List<string> rows = new List<string>();
+                using (SqlDataReader reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        rows.Add(reader.GetInt16(0) + " " + reader.GetString(1));
+                        Assert.InRange(reader.GetDateTime(2), DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
+                    }
+                }
+                Assert.Equal(new[] { "1 5.1", "2 5.2" }, rows);
+            }
         }
 
         [Fact]

@@ -124,18 +124,27 @@ namespace SqlServerStandIn
                 CallProcedure(name.Groups[1].Value, new List<Parameter>(), TdsToken.Done);
                 return;
             }
+            RunText(text, new List<Parameter>(), TdsToken.Done, TdsToken.Done);
+        }
+
+        /// <summary>Runs SQL text on MariaDB with the parameters by name (@name in both) and sends back what it gives.</summary>
+        void RunText(string text, IEnumerable<Parameter> parameters, byte resultsDoneToken, byte doneToken)
+        {
             try
             {
                 using (var cmd = new MySqlCommand(text, db))
-                using (var r = cmd.ExecuteReader())
                 {
-                    SendResults(r, TdsToken.Done);
-                    writer.Done(TdsToken.Done, r.RecordsAffected >= 0 ? TdsToken.DoneCount : (ushort)0, 0, Math.Max(r.RecordsAffected, 0));
+                    foreach (var p in parameters) cmd.Parameters.AddWithValue(p.Name, p.Value);
+                    using (var r = cmd.ExecuteReader())
+                    {
+                        SendResults(r, resultsDoneToken);
+                        writer.Done(doneToken, r.RecordsAffected >= 0 ? TdsToken.DoneCount : (ushort)0, 0, Math.Max(r.RecordsAffected, 0));
+                    }
                 }
             }
             catch (MySqlException e)
             {
-                SendError(e, "", TdsToken.Done);
+                SendError(e, "", doneToken);
             }
             writer.EndMessage();
         }
@@ -144,7 +153,8 @@ namespace SqlServerStandIn
         {
             var r = new PayloadReader(payload, SkipAllHeaders(payload));
             int nameLength = r.UShort();
-            string procedure = r.Unicode(nameLength);
+            // A name length of 0xFFFF means a procedure by number; SqlClient sends text with parameters as number 10.
+            string procedure = nameLength == 0xFFFF ? (r.UShort() == 10 ? "sp_executesql" : "") : r.Unicode(nameLength);
             r.UShort(); // option flags
             var parameters = new List<Parameter>();
             try
@@ -168,6 +178,12 @@ namespace SqlServerStandIn
                 return;
             }
             string name = ProcedureNameOnly.Match(procedure) is var m && m.Success ? m.Groups[1].Value : procedure;
+            if (string.Equals(name, "sp_executesql", StringComparison.OrdinalIgnoreCase) && parameters.Count >= 2)
+            {
+                // The statement, the parameters' declarations, then the parameters themselves.
+                RunText(parameters[0].Value.ToString(), parameters.Skip(2), TdsToken.DoneInProc, TdsToken.DoneProc);
+                return;
+            }
             CallProcedure(name, parameters, TdsToken.DoneProc);
         }
 
