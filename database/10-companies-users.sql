@@ -316,6 +316,8 @@ END //
 DROP PROCEDURE IF EXISTS IsUsernameAndPasswordOK //
 CREATE PROCEDURE IsUsernameAndPasswordOK(IN Username VARCHAR(255), IN Password VARCHAR(255))
 BEGIN
+    UPDATE Users u SET u.LastLoggedIn = UTC_TIMESTAMP()
+    WHERE u.UserName = Username AND u.Password = Password AND u.Deleted = FALSE;
     SELECT u.ID FROM Users u WHERE u.UserName = Username AND u.Password = Password AND u.Deleted = FALSE;
 END //
 

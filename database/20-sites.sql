@@ -34,7 +34,7 @@ CREATE TABLE CodeLists (
     ID BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
     CompanyID BIGINT NOT NULL,
     Name VARCHAR(255) NOT NULL,
-    LastChanged DATETIME NOT NULL,
+    LastChanged DATETIME(3) NOT NULL,
     KEY (CompanyID)
 );
 
@@ -183,7 +183,7 @@ END //
 DROP PROCEDURE IF EXISTS insertUpdateCLEmpty //
 CREATE PROCEDURE insertUpdateCLEmpty(IN Name VARCHAR(255), IN CompanyID BIGINT, OUT ID BIGINT)
 BEGIN
-    INSERT INTO CodeLists (CompanyID, Name, LastChanged) VALUES (CompanyID, Name, UTC_TIMESTAMP());
+    INSERT INTO CodeLists (CompanyID, Name, LastChanged) VALUES (CompanyID, Name, UTC_TIMESTAMP(3));
     SET ID = LAST_INSERT_ID();
 END //
 
@@ -194,7 +194,7 @@ BEGIN
     INSERT INTO CodeListContents (CodeListID, Category, Description, Code, TypeOfDoc, UserComments)
     VALUES (CodeListID, IFNULL(Category, ''), IFNULL(Description, ''), IFNULL(Code, ''), IFNULL(TypeOfDoc, 0),
         IFNULL(UserComments, ''));
-    UPDATE CodeLists cl SET cl.LastChanged = UTC_TIMESTAMP() WHERE cl.ID = CodeListID;
+    UPDATE CodeLists cl SET cl.LastChanged = UTC_TIMESTAMP(3) WHERE cl.ID = CodeListID;
 END //
 
 -- Empties the list before it is written again; the list itself (ID, name, company) stays.
@@ -202,7 +202,7 @@ DROP PROCEDURE IF EXISTS deleteCL //
 CREATE PROCEDURE deleteCL(IN CodeListID BIGINT)
 BEGIN
     DELETE c FROM CodeListContents c WHERE c.CodeListID = CodeListID;
-    UPDATE CodeLists cl SET cl.LastChanged = UTC_TIMESTAMP() WHERE cl.ID = CodeListID;
+    UPDATE CodeLists cl SET cl.LastChanged = UTC_TIMESTAMP(3) WHERE cl.ID = CodeListID;
 END //
 
 DROP PROCEDURE IF EXISTS getAllCodeLists //

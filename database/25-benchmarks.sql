@@ -196,18 +196,21 @@ END //
 
 -- ---------------------------------------------------------------- accuracy tests
 
--- The test is stamped now, with the standard linked to the device on the benchmark's site (0: none).
+-- The test is stamped now, with the standard linked to the device on the benchmark's site (0: none) and the
+-- device's current unit.
 DROP PROCEDURE IF EXISTS InsertBenchmarkTest //
 CREATE PROCEDURE InsertBenchmarkTest(IN benchmarkID BIGINT, IN locationSystemID BIGINT, IN userID BIGINT,
     IN offsetVerticalInMeters DOUBLE, IN offsetHorizontalInMeters DOUBLE, IN machineControlMachineName VARCHAR(255),
     IN machineControlBucketName VARCHAR(255))
 BEGIN
     INSERT INTO BenchmarkTests (BenchmarkID, LocationSystemID, UserID, OffsetVerticalInMeters,
-        OffsetHorizontalInMeters, TimeTaken, BenchmarkAccuracyID, MachineControlMachineName, MachineControlBucketName)
+        OffsetHorizontalInMeters, TimeTaken, BenchmarkAccuracyID, MachineControlMachineName, MachineControlBucketName,
+        LastUnitID)
     VALUES (benchmarkID, locationSystemID, userID, offsetVerticalInMeters, offsetHorizontalInMeters, UTC_TIMESTAMP(),
         IFNULL((SELECT l.BenchmarkAccuracyID FROM MeasuringDeviceBenchmarkAccuracy l JOIN Benchmarks b
                 ON b.SiteID = l.SiteID WHERE b.ID = benchmarkID AND l.MeasuringDeviceID = locationSystemID), 0),
-        machineControlMachineName, machineControlBucketName);
+        machineControlMachineName, machineControlBucketName,
+        (SELECT d.CurrentUnitID FROM MeasuringDevices d WHERE d.ID = locationSystemID));
 END //
 
 DROP PROCEDURE IF EXISTS SelectBenchmarkTest //

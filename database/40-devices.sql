@@ -71,6 +71,13 @@ CREATE TABLE HarvesterDebugLogs (
     TimeUpLoaded DATETIME NOT NULL
 );
 
+-- When each site's documentation last changed: the latest upload of its plans and documentation files.
+DROP VIEW IF EXISTS SiteDocumentationChanged;
+CREATE VIEW SiteDocumentationChanged AS
+    SELECT f.SiteID, MAX(f.TimeUploaded) AS LastChanged
+    FROM (SELECT p.SiteID, p.TimeUploaded FROM Plans p UNION ALL SELECT d.SiteID, d.TimeUploaded FROM Documentations d) f
+    GROUP BY f.SiteID;
+
 DELIMITER //
 
 -- ---------------------------------------------------------------- positioning devices
@@ -132,17 +139,17 @@ BEGIN
     UPDATE MeasuringDevices d SET d.LastSyncedDocumentation = UTC_TIMESTAMP() WHERE d.ID = measuringDeviceID;
 END //
 
--- Column 6 (documentation changed) is the site's last change.
+-- Column 6 (documentation changed) is NULL when the site has no plans or documentation files.
 DROP PROCEDURE IF EXISTS SelectMeasuringDevices //
 CREATE PROCEDURE SelectMeasuringDevices(IN siteID BIGINT)
 BEGIN
     SELECT d.ID, d.CurrentUnitName, d.CurrentUnitID, d.LastUserID, d.TypeOfPositionSystem, d.LastCommunicated,
-        s.LastChanged, d.LastSyncedDocumentation, g.Longitude, g.Latitude, g.EllipsoidalHeight, d.SoftwareSetup,
+        dc.LastChanged, d.LastSyncedDocumentation, g.Longitude, g.Latitude, g.EllipsoidalHeight, d.SoftwareSetup,
         d.GnssType, g.FixType, d.MovedSinceRestart, d.MovedThisDate, d.MovedLastSyncPeriod, d.MovedToday,
         u.UserName
     FROM SiteMeasuringDevices l
     JOIN MeasuringDevices d ON d.ID = l.MeasuringDeviceID
-    JOIN Sites s ON s.ID = l.SiteID
+    LEFT JOIN SiteDocumentationChanged dc ON dc.SiteID = l.SiteID
     LEFT JOIN GNSSPositions g ON g.ID = (SELECT MAX(g2.ID) FROM GNSSPositions g2 WHERE g2.MeasuringDeviceID = d.ID)
     LEFT JOIN Users u ON u.ID = d.LastUserID
     WHERE l.SiteID = siteID
@@ -153,11 +160,11 @@ DROP PROCEDURE IF EXISTS sp_GetPositionSystemFromIDCloud //
 CREATE PROCEDURE sp_GetPositionSystemFromIDCloud(IN PositioningSystemID BIGINT)
 BEGIN
     SELECT d.CurrentUnitName, d.CurrentUnitID, d.LastUserID, d.TypeOfPositionSystem, COALESCE(u.UserName, ''),
-        d.LastSyncedDocumentation, s.LastChanged, d.LastCommunicated, g.Longitude, g.Latitude, g.EllipsoidalHeight,
+        d.LastSyncedDocumentation, dc.LastChanged, d.LastCommunicated, g.Longitude, g.Latitude, g.EllipsoidalHeight,
         g.FixType, d.SoftwareSetup, d.GnssType, d.MovedSinceRestart, d.MovedThisDate, d.MovedLastSyncPeriod,
         d.MovedToday
     FROM MeasuringDevices d
-    LEFT JOIN Sites s ON s.ID = d.CurrentSiteID
+    LEFT JOIN SiteDocumentationChanged dc ON dc.SiteID = d.CurrentSiteID
     LEFT JOIN GNSSPositions g ON g.ID = (SELECT MAX(g2.ID) FROM GNSSPositions g2 WHERE g2.MeasuringDeviceID = d.ID)
     LEFT JOIN Users u ON u.ID = d.LastUserID
     WHERE d.ID = PositioningSystemID;

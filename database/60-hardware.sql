@@ -287,7 +287,7 @@ BEGIN
     WHERE p.HardwareID = Hardwareid ORDER BY p.ID;
 END //
 
--- Sets the licence and records it in the pay history, paid to the changing user's company.
+-- Sets the licence and records it in the pay history, paid to the changing user's company, for a computer that exists.
 DROP PROCEDURE IF EXISTS ChangeLicensePositioningComputer //
 CREATE PROCEDURE ChangeLicensePositioningComputer(IN Hardwareid BIGINT, IN UserID BIGINT, IN ZalriViaLicenseLevel TINYINT UNSIGNED,
     IN RentalKit BOOLEAN, IN CompanyRenter BIGINT)
@@ -296,7 +296,7 @@ BEGIN
     WHERE h.ID = Hardwareid;
     INSERT INTO LicensePayHistory (HardwareID, CompanyPaidToID, LevelPaidFor, Year, TimeChanged, ChangedByUserID)
     SELECT Hardwareid, COALESCE((SELECT u.CompanyID FROM Users u WHERE u.ID = UserID), 0), ZalriViaLicenseLevel,
-           YEAR(UTC_TIMESTAMP()), UTC_TIMESTAMP(), UserID;
+           YEAR(UTC_TIMESTAMP()), UTC_TIMESTAMP(), UserID FROM Hardware h WHERE h.ID = Hardwareid;
 END //
 
 DROP PROCEDURE IF EXISTS UpdateOwnerPositioningComputer //

@@ -169,7 +169,9 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud.Tests
             DocumentationOperations.InsertBenchmarks(new[] { Benchmark("Benchmark", 10, true) }, site.ID);
             BenchmarkClass benchmark = SiteOperations.GetAllBenchmarks(site.ID, false)[0];
             BenchmarkAccuracyClass standard = NewStandard(company.ID, TestData.Unique("Standard"), 0.02);
-            long deviceID = NewDeviceID();
+            long deviceID;
+            using (SqlConnection connection = TestData.OpenConnection())
+                deviceID = DeviceTests.NewDevice(site, connection).ID;
             DocumentationOperations.InsertLinkMeasuringDeviceBenchmarkAccuracy("Machine", site.ID, standard.ID, deviceID);
 
             BenchmarkTestClass test = new BenchmarkTestClass { BenchMarkID = benchmark.ID, PositionSystemID = deviceID, UserID = user.ID,
@@ -181,10 +183,10 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud.Tests
 
             BenchmarkTestClass stored = Assert.Single(SiteOperations.GetAllBenchMarkTest(site));
             Assert.Equal(new object[] { benchmark.ID, deviceID, user.ID, 0.025, -0.01, "Excavator", "Bucket", standard.ID, standard.ID,
-                    benchmark.ID, BenchmarkTestClass.AccuracyResultEnum.Questionable },
+                    benchmark.ID, BenchmarkTestClass.AccuracyResultEnum.Questionable, 7L },
                 new object[] { stored.BenchMarkID, stored.PositionSystemID, stored.UserID, stored.OffsetVerticalInMeters,
                     stored.OffsetHorisontalInMeters, stored.MachineControlMachineName, stored.MachineControlBucketName,
-                    stored.BenchMarkAccuracyID, stored.BenchMarkAccuracy.ID, stored.Benchmark.ID, stored.AccuracyResult });
+                    stored.BenchMarkAccuracyID, stored.BenchMarkAccuracy.ID, stored.Benchmark.ID, stored.AccuracyResult, stored.LastUnitID });
             Assert.InRange(stored.TimeTaken.UtcDateTime, before, before.AddMinutes(1));
         }
 

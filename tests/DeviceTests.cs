@@ -43,7 +43,7 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud.Tests
             return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), TestData.Unique("DeviceTests"))).FullName;
         }
 
-        private static PositionSystemClass NewDevice(SiteClass site, SqlConnection connection)
+        internal static PositionSystemClass NewDevice(SiteClass site, SqlConnection connection)
         {
             PositionSystemClass device = new PositionSystemClass();
             device.CurrentDeviceOnUnitName = TestData.Unique("Unit");
@@ -136,6 +136,29 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud.Tests
 
                 DateTime synced = PositionSystemOperations.GetPositionSystemFromID(device.ID, connection).LastSyncedDocumentation.UtcDateTime;
                 Assert.InRange((synced - DateTime.UtcNow).Duration(), TimeSpan.Zero, TimeSpan.FromMinutes(1));
+            }
+        }
+
+        [Fact]
+        public void DocumentationChanged_IsTheLatestUploadOfThePlansAndDocumentationFiles()
+        {
+            CompanyClass company = TestData.NewCompany();
+            UserClass user = TestData.NewUser(company.ID);
+            SiteClass site = TestData.NewSite(company.ID);
+            using (SqlConnection connection = TestData.OpenConnection())
+            {
+                PositionSystemClass device = NewDevice(site, connection);
+                Assert.Equal(site.TimeCreated.UtcDateTime, SiteOperations.GetAllPositionSystemsOnSite(site, "Standard", connection)[0].LastDocumentationChanged.UtcDateTime);
+                SiteOperations.SetPositionSystemDocumentationSynced(device, connection);
+
+                PlanClass plan = PlanTests.UploadPlan(site, user.ID, new byte[] { 1 });
+                PositionSystemClass stored = PositionSystemOperations.GetPositionSystemFromID(device.ID, connection);
+                Assert.Equal(plan.TimeUploaded.UtcDateTime, stored.LastDocumentationChanged.UtcDateTime);
+                Assert.True(stored.LastDocumentationChanged.UtcDateTime > stored.LastSyncedDocumentation.UtcDateTime);
+
+                SiteOperations.CreateDocumentation(new[] { NewFile("report.pdf", new byte[] { 2 }) }, site, user);
+                DocumentationClass documentation = SiteOperations.GetAllDocumentations(site.ID)[0];
+                Assert.Equal(documentation.TimeUploaded.UtcDateTime, SiteOperations.GetAllPositionSystemsOnSite(site, "Standard", connection)[0].LastDocumentationChanged.UtcDateTime);
             }
         }
 

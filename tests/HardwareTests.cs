@@ -164,6 +164,22 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud.Tests
         }
 
         [Fact]
+        public void ChangedLicence_OfAComputerThatDoesNotExist_RecordsNoPayment()
+        {
+            PositionSystemComputerLicenseClass license = new PositionSystemComputerLicenseClass();
+            license.HardwareID = 1000000000000L + new Random().Next();
+            license.CurrentLicense = LicenseTypes.ZalriViaBasic;
+            HardwareOperations.ChangeLicense(license, user);
+
+            using (SqlConnection connection = TestData.OpenConnection())
+            using (SqlCommand command = new SqlCommand("SELECT COUNT(*) FROM LicensePayHistory WHERE HardwareID = @hardwareID", connection))
+            {
+                command.Parameters.AddWithValue("@hardwareID", license.HardwareID);
+                Assert.Equal(0L, (long)command.ExecuteScalar());
+            }
+        }
+
+        [Fact]
         public void Sensor_StoredTwiceUnderOneSerial_IsUpdatedNotDoubled_AndShowsItsFinalControl()
         {
             int serial = new Random().Next(1, int.MaxValue);

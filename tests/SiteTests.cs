@@ -1,6 +1,7 @@
 using System;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Threading;
 using ClassDefinitions;
 using Xunit;
 
@@ -185,6 +186,15 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud.Tests
                 DateTime now = GeneralOperations.GetSystemUTCTime(connection);
                 Assert.True(DocumentationOperations.IsThereANewerCodeList(site.ID, now.AddMinutes(-1), connection));
                 Assert.False(DocumentationOperations.IsThereANewerCodeList(site.ID, now.AddMinutes(1), connection));
+
+                // A change a moment after the read, mostly in the same second, is newer; the time read, handed in
+                // again, is not.
+                DocumentationOperations.InsertOrUpdateCodeList(company.ID, codeList, false);
+                DateTime read = DocumentationOperations.GetCodeListFromID(codeList.ID, connection).LastChanged.UtcDateTime;
+                Assert.False(DocumentationOperations.IsThereANewerCodeList(site.ID, read, connection));
+                Thread.Sleep(100);
+                DocumentationOperations.InsertOrUpdateCodeList(company.ID, codeList, false);
+                Assert.True(DocumentationOperations.IsThereANewerCodeList(site.ID, read, connection));
             }
         }
 

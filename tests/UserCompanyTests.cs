@@ -1,3 +1,4 @@
+using System;
 using System.Data.SqlClient;
 using System.Linq;
 using ClassDefinitions;
@@ -54,6 +55,8 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud.Tests
             {
                 Assert.True(UserOperations.IsUsernameAndPasswordOK(user.Username, user.Password, ref userID, connection));
                 Assert.Equal(user.ID, userID);
+                DateTime lastLoggedIn = UserOperations.GetUserFromID(user.ID, connection).LastLoggedIn.UtcDateTime;
+                Assert.InRange((lastLoggedIn - DateTime.UtcNow).Duration(), TimeSpan.Zero, TimeSpan.FromMinutes(1));
 
                 Assert.Equal(user.Username, UserOperations.TryToFindUserFromID(user.ID, out found, connection).Username);
                 Assert.True(found);
@@ -73,6 +76,7 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud.Tests
             {
                 Assert.False(UserOperations.IsUsernameAndPasswordOK(user.Username, user.Password.ToUpper(), ref userID, connection));
                 Assert.False(UserOperations.IsUsernameAndPasswordOK(unknownName, user.Password, ref userID, connection));
+                Assert.Equal(1753, UserOperations.GetUserFromID(user.ID, connection).LastLoggedIn.UtcDateTime.Year);
             }
             Assert.Equal(0, userID);
             Assert.False(UserOperations.IsUserNamePresent(unknownName));
