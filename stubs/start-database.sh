@@ -30,6 +30,8 @@ if ! mysqladmin ping --silent >/dev/null 2>&1; then
     mysqladmin ping --silent >/dev/null 2>&1 || { echo "MariaDB did not start" >&2; exit 1; }
 fi
 
+# Files of some hundred MB go through, as on SQL Server (MariaDB's default packet limit is 16 MB).
+mysql -e "SET GLOBAL max_allowed_packet = 1073741824;"
 mysql -e "DROP DATABASE IF EXISTS $database; CREATE DATABASE $database CHARACTER SET utf8mb4;"
 for file in "$repo"/database/*.sql; do
     echo "Loading database/$(basename "$file")"

@@ -135,7 +135,10 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud.Tests
         public void MSIInstaller_NewerVersionIsSeen_AndIsDownloaded()
         {
             Version stored = new Version(UniqueMajor(), 1);
-            string msi = WriteFile(TestData.Unique("Office") + ".msi", 5, 6, 7);
+            // Over MariaDB's default packet limit of 16 MB.
+            byte[] bytes = new byte[17 * 1024 * 1024];
+            new Random(17).NextBytes(bytes);
+            string msi = WriteFile(TestData.Unique("Office") + ".msi", bytes);
             Office.UploadNewZalriViaOfficeMSIUpdate(stored, msi);
 
             Assert.True(Office.IsThereANewerVersion(new Version(stored.Major, 0)));
@@ -148,7 +151,7 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud.Tests
             try
             {
                 Office.DownloadMSIUpdater(new ProgressbarHelper.ProgressWatcher());
-                Assert.Equal(new byte[] { 5, 6, 7 }, File.ReadAllBytes(downloaded));
+                Assert.Equal(bytes, File.ReadAllBytes(downloaded));
             }
             finally
             {
