@@ -22,13 +22,18 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
             AccessRightsClass userAccessRights = new AccessRightsClass();
 
             // The site's company counts as the user's own when it is the user's company or one of
-            // its sub-companies. The user then starts from the rights held in their own company.
-            // Otherwise the user starts from a new AccessRightsClass.
+            // its sub-companies. The user then starts from a copy of the rights held in their own
+            // company, so the grants below leave the user's own rights as they were. Otherwise the
+            // user starts from a new AccessRightsClass.
             foreach (CompanyClass company in CompanyOperations.GetCompanyAndSubCompanies(userGettingRights.CompanyID))
             {
                 if (company.ID == siteToGetRightsOn.CompanyID)
                 {
-                    userAccessRights = userGettingRights.AccessRightsInOwnCompany;
+                    AccessRightsClass own = userGettingRights.AccessRightsInOwnCompany;
+                    userAccessRights = new AccessRightsClass { ID = own.ID, SiteAdministration = own.SiteAdministration,
+                        UpLoadPlanFiles = own.UpLoadPlanFiles, UserAdministration = own.UserAdministration,
+                        CompanyAdministration = own.CompanyAdministration, UpdatesAdministration = own.UpdatesAdministration,
+                        UpLoadDocumentation = own.UpLoadDocumentation, ReadFiles = own.ReadFiles };
                     break;
                 }
             }

@@ -293,6 +293,10 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud.Tests
             Assert.True(AccessOperations.GetAccessRightsOfUserOnParticularSite(withRights, site).SiteAdministration);
 
             UserClass withoutRights = NewUserWithoutRights(userCompany.ID);
+            // A direct grant on a site of the user's own company leaves the user's own rights as they were.
+            AccessOperations.CreateNewAccessRightsUser(userCompany.ID, withoutRights.ID, new AccessRightsClass { SiteAdministration = true });
+            Assert.True(AccessOperations.GetAccessRightsOfUserOnParticularSite(withoutRights, TestData.NewSite(userCompany.ID)).SiteAdministration);
+            Assert.False(withoutRights.AccessRightsInOwnCompany.SiteAdministration);
             AccessRightsClass onSite = AccessOperations.GetAccessRightsOfUserOnParticularSite(withoutRights, site);
             Assert.False(onSite.SiteAdministration);
             Assert.False(onSite.UpLoadPlanFiles);
