@@ -49,7 +49,7 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
                 {
                     case DatabaseMode.local:
                         sb.Append("");
-                        sb.Append(@"Data Source=" + ZalriViaOfficeDataBaseName + @";");
+                        sb.Append(@"Data Source=" + ServerWebAddress + @";Initial Catalog=" + ZalriViaOfficeDataBaseName + @";");
                         // Windows authentication, so the database must accept the account of the
                         // running process.
                         sb.Append("Integrated Security =True");
@@ -61,13 +61,13 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
                     case DatabaseMode.alwaysRelease:
                         sb.Append("");
                         // This mode sets no credentials or timeout, so SqlClient defaults apply.
-                        sb.Append(@"Data Source=" + ZalriViaOfficeDataBaseName + @";");
+                        sb.Append(@"Data Source=" + ServerWebAddress + @";Initial Catalog=" + ZalriViaOfficeDataBaseName + @";");
                         sb.Append("");
                         sb.Append("");
                         break;
                     case DatabaseMode.AlwaysDebug:
                         sb.Append("");
-                        sb.Append(@"Data Source=" + ZalriViaOfficeDataBaseName + @";");
+                        sb.Append(@"Data Source=" + ServerWebAddress + @";Initial Catalog=" + ZalriViaOfficeDataBaseName + @";");
                         sb.Append("Integrated Security =True");
                         sb.Append(";Connect Timeout=8");
                         sb.Append("");

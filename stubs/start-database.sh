@@ -1,7 +1,7 @@
 #!/bin/bash
 # Sets up the database side of this project's development and tests, as root, from anywhere:
 # installs what is missing (mono-complete, gss-ntlmssp, mariadb-server), starts MariaDB, recreates the database
-# ZalriViaOfficeDatabase from database/*.sql in name order, points the host name ZalriViaOfficeDatabase at this
+# ZalriViaOfficeDatabase from database/*.sql in name order, points the host name database-server.example at this
 # machine, and builds and starts stubs/SqlServer, the stand-in for Microsoft SQL Server (MariaDB does the work),
 # on 127.0.0.1:1433. RESTART=1 restarts a stand-in that is already running.
 # The process that then uses the library needs in its environment:
@@ -11,6 +11,7 @@ set -euo pipefail
 
 repo="$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)"
 database=ZalriViaOfficeDatabase
+server=database-server.example
 log=/tmp/sqlserver-standin.log
 pidfile=/tmp/sqlserver-standin.pid
 
@@ -38,7 +39,8 @@ for file in "$repo"/database/*.sql; do
     mysql "$database" < "$file" || { echo "SQL error in $file" >&2; exit 1; }
 done
 
-grep -qE "^127\.0\.0\.1[[:space:]]+$database\$" /etc/hosts || echo "127.0.0.1 $database" >> /etc/hosts
+# The server the library connects to (RemoteDatabaseStrings.ServerWebAddress) is this machine.
+grep -qE "^127\.0\.0\.1[[:space:]]+$server\$" /etc/hosts || echo "127.0.0.1 $server" >> /etc/hosts
 
 listening() { (exec 3<>/dev/tcp/127.0.0.1/1433) 2>/dev/null; }
 if [ "${RESTART:-0}" = 1 ] && [ -f "$pidfile" ] && grep -qs SqlServer.dll "/proc/$(cat "$pidfile")/cmdline"; then

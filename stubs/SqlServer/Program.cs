@@ -13,7 +13,7 @@ namespace SqlServerStandIn
         static void Main(string[] args)
         {
             string connectionString = Environment.GetEnvironmentVariable("STANDIN_MARIADB")
-                ?? "Server=/run/mysqld/mysqld.sock;Protocol=Unix;User=root;Database=ZalriViaOfficeDatabase;" +
+                ?? "Server=/run/mysqld/mysqld.sock;Protocol=Unix;User=root;Pooling=false;" +
                    "AllowUserVariables=true;GuidFormat=None;ConvertZeroDateTime=true";
             var listener = new TcpListener(IPAddress.Loopback, 1433);
             listener.Start();

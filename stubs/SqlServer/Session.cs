@@ -91,8 +91,11 @@ namespace SqlServerStandIn
         void AnswerLogin(byte[] payload)
         {
             int packetSize = BitConverter.ToInt32(payload, 8);
+            // The database the login asks for (Initial Catalog); with none, SQL Server's default is master, where
+            // MariaDB has no database, so no procedure is found.
+            string database = Encoding.Unicode.GetString(payload, BitConverter.ToUInt16(payload, 68), 2 * BitConverter.ToUInt16(payload, 70));
             db.Open();
-            string database = db.Database;
+            if (database.Length > 0) db.ChangeDatabase(database); else database = "master";
             writer.LengthToken(TdsToken.EnvChange, w => { w.Write((byte)1); TdsWriter.WriteBVarChar(w, database); TdsWriter.WriteBVarChar(w, "master"); });
             writer.LengthToken(TdsToken.EnvChange, w => { w.Write((byte)7); w.Write((byte)5); w.Write(TdsType.DefaultCollation); w.Write((byte)0); });
             writer.LengthToken(TdsToken.LoginAck, w =>
