@@ -439,7 +439,8 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud {
                             // Column 1 is treated as a total of seconds across the country's
                             // users, so the average is that total divided by the user count,
                             // rounded to whole seconds. For example, 3600 over 12 users gives 300.
-                            lstr[2] = Math.Round((((double)(ltim)) / ((double)(lUsers))), 0).ToString();
+                            // A country with no users shows 0.
+                            lstr[2] = (lUsers > 0 ? Math.Round((((double)(ltim)) / ((double)(lUsers))), 0) : 0).ToString();
                             lDataBaseAndServerInfo.Add(lstr);
                             
                             lstr = new string[3];

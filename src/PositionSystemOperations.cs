@@ -34,69 +34,76 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
             sqlStringCommand.Parameters.Add("@PositioningSystemID", System.Data.SqlDbType.BigInt).Value = positionSystemID;
 
             dr = sqlStringCommand.ExecuteReader();
-            while (dr.Read())
+            try
             {
-                positionSystemClass.CurrentDeviceOnUnitName = dr.GetString(0);
-                positionSystemClass.LastUnitID = dr.GetInt64(1);
-                positionSystemClass.LastUserID = dr.GetInt64(2);
+                while (dr.Read())
+                {
+                    positionSystemClass.CurrentDeviceOnUnitName = dr.GetString(0);
+                    positionSystemClass.LastUnitID = dr.GetInt64(1);
+                    positionSystemClass.LastUserID = dr.GetInt64(2);
 
-                // The stored values are cast straight to the enums without range checks, so the
-                // column values must match the enum numbering.
-                positionSystemClass.TypeOfPositionSystem = (PositionSystemClass.TypeOfPositionSystemEnum)dr.GetInt16(3);
-                positionSystemClass.LastUserName = dr.GetString(4);
-                if (!dr.IsDBNull(7))
-                {
-                    positionSystemClass.LastCommunicated = new ZalriViaTimeAndPlace.TimeDP.DateTimeDP(dr.GetDateTime(7));
-                }
-                else
-                {
-                    positionSystemClass.LastCommunicated = new ZalriViaTimeAndPlace.TimeDP.DateTimeDP(new DateTime());
-                }
-
-                if (!dr.IsDBNull(6))
-                {
-                    positionSystemClass.LastDocumentationChanged = new ZalriViaTimeAndPlace.TimeDP.DateTimeDP(dr.GetDateTime(6));
-                }
-                else
-                {
-                    positionSystemClass.LastDocumentationChanged = new ZalriViaTimeAndPlace.TimeDP.DateTimeDP(new DateTime());
-                }
-                if (!dr.IsDBNull(5))
-                {
-                    positionSystemClass.LastSyncedDocumentation = new ZalriViaTimeAndPlace.TimeDP.DateTimeDP(dr.GetDateTime(5));
-                }
-                else
-                {
-                    positionSystemClass.LastSyncedDocumentation = new ZalriViaTimeAndPlace.TimeDP.DateTimeDP(new DateTime());
-                }
-
-
-                // A null in column 8 is taken to mean no GNSS status at all; columns 9 to 16 are
-                // then skipped and keep their defaults. When column 8 is set they are read without
-                // null checks.
-                if (!dr.IsDBNull(8))
-                {
-                    positionSystemClass.LongitudeGNSS = dr.GetDouble(8);
-                    positionSystemClass.LatitudeGNSS = dr.GetDouble(9);
-                    positionSystemClass.EllipsoidalHeightGNSS = dr.GetDouble(10);
-                    // Version throws on a string it cannot parse, which aborts the whole read.
-                    positionSystemClass.SoftwareVersion = new Version(dr.GetString(12));
-                    positionSystemClass.GnssType = (PositionSystemClass.GNSSTypeEnum)dr.GetByte(13);
-                    positionSystemClass.FixType = (PositionSystemClass.FixTypeEnum)dr.GetByte(11);
-                    positionSystemClass.MovedSinceRestart = dr.GetByte(14);
-                    positionSystemClass.MovedThisDate = dr.GetByte(15);
-                    positionSystemClass.MovedLastSyncPeriod = dr.GetByte(16);
-                    if (!dr.IsDBNull(17))
+                    // The stored values are cast straight to the enums without range checks, so the
+                    // column values must match the enum numbering.
+                    positionSystemClass.TypeOfPositionSystem = (PositionSystemClass.TypeOfPositionSystemEnum)dr.GetInt16(3);
+                    positionSystemClass.LastUserName = dr.GetString(4);
+                    if (!dr.IsDBNull(7))
                     {
-                        positionSystemClass.NumberOfMovedAddedToday = dr.GetInt32(17);
+                        positionSystemClass.LastCommunicated = new ZalriViaTimeAndPlace.TimeDP.DateTimeDP(dr.GetDateTime(7));
                     }
                     else
                     {
-                        positionSystemClass.NumberOfMovedAddedToday = 0;
+                        positionSystemClass.LastCommunicated = new ZalriViaTimeAndPlace.TimeDP.DateTimeDP(new DateTime());
+                    }
+
+                    if (!dr.IsDBNull(6))
+                    {
+                        positionSystemClass.LastDocumentationChanged = new ZalriViaTimeAndPlace.TimeDP.DateTimeDP(dr.GetDateTime(6));
+                    }
+                    else
+                    {
+                        positionSystemClass.LastDocumentationChanged = new ZalriViaTimeAndPlace.TimeDP.DateTimeDP(new DateTime());
+                    }
+                    if (!dr.IsDBNull(5))
+                    {
+                        positionSystemClass.LastSyncedDocumentation = new ZalriViaTimeAndPlace.TimeDP.DateTimeDP(dr.GetDateTime(5));
+                    }
+                    else
+                    {
+                        positionSystemClass.LastSyncedDocumentation = new ZalriViaTimeAndPlace.TimeDP.DateTimeDP(new DateTime());
+                    }
+
+
+                    // A null in column 8 is taken to mean no GNSS status at all; columns 9 to 16 are
+                    // then skipped and keep their defaults. When column 8 is set they are read without
+                    // null checks.
+                    if (!dr.IsDBNull(8))
+                    {
+                        positionSystemClass.LongitudeGNSS = dr.GetDouble(8);
+                        positionSystemClass.LatitudeGNSS = dr.GetDouble(9);
+                        positionSystemClass.EllipsoidalHeightGNSS = dr.GetDouble(10);
+                        // Version throws on a string it cannot parse, which aborts the whole read; the reader
+                        // is still closed.
+                        positionSystemClass.SoftwareVersion = new Version(dr.GetString(12));
+                        positionSystemClass.GnssType = (PositionSystemClass.GNSSTypeEnum)dr.GetByte(13);
+                        positionSystemClass.FixType = (PositionSystemClass.FixTypeEnum)dr.GetByte(11);
+                        positionSystemClass.MovedSinceRestart = dr.GetByte(14);
+                        positionSystemClass.MovedThisDate = dr.GetByte(15);
+                        positionSystemClass.MovedLastSyncPeriod = dr.GetByte(16);
+                        if (!dr.IsDBNull(17))
+                        {
+                            positionSystemClass.NumberOfMovedAddedToday = dr.GetInt32(17);
+                        }
+                        else
+                        {
+                            positionSystemClass.NumberOfMovedAddedToday = 0;
+                        }
                     }
                 }
             }
-            dr.Close();
+            finally
+            {
+                dr.Close();
+            }
             sqlStringCommand.Dispose();
 
             return positionSystemClass;

@@ -780,10 +780,10 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
                     int j = 0;
                     using (SqlDataReader reader = cmd.ExecuteReader(CommandBehavior.SequentialAccess))
                     {
-                        j++;
                         int i = 0;
                         while (reader.Read())
                         {
+                            j++;
                             fileBytes[i] = SQLHelperMethods.ReadImageSQL(reader, 0, progressWatcher, j);
                             fileNames[i] = reader.GetString(1) + reader.GetString(2);
                             i++;
@@ -1619,7 +1619,7 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
                             else
                                 site.HowOftenToCheckBenchmarks = (SiteClass.HowOftenToCheckBenchmarksEnum)reader.GetByte(6);
 
-                            if (reader.FieldCount > 6 && !reader.IsDBNull(7))
+                            if (reader.FieldCount > 7 && !reader.IsDBNull(7))
                                 site.NorthIsX = reader.GetBoolean(7);
                         }
 
