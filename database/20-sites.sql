@@ -1,4 +1,4 @@
--- Sites, the users who work on them and the companies' code lists (issue 5): the tables and the
+-- Sites, the users who work on them and the companies' code lists: the tables and the
 -- stored procedures of SiteOperations (sites, site users) and DocumentationOperations (code lists).
 -- A site's folder structure is FolderStructureID in its row (NULL: none; a 0 sent is stored as NULL).
 -- A site's code list is CodeListID in its row; a site has a code list when that ID names a row of CodeLists.

@@ -1,5 +1,5 @@
 -- Benchmarks of the sites, the companies' accuracy standards, the standard linked to a measuring
--- device on a site, accuracy tests and who gets accuracy reports (issue 8): the tables and the stored
+-- device on a site, accuracy tests and who gets accuracy reports: the tables and the stored
 -- procedures of DocumentationOperations and SiteOperations.
 -- The measuring devices themselves are in 40-devices.sql; the link here holds only the device's ID.
 

@@ -1,5 +1,5 @@
 -- Plans and their files, comments on plans, documentation files, folder structures and
--- their folders (issues 6 and 7). Called from SiteOperations.cs.
+-- their folders. Called from SiteOperations.cs.
 
 DROP TABLE IF EXISTS Plans;
 CREATE TABLE Plans (

@@ -1,6 +1,5 @@
 -- Firmware and its files, firmware upgrade records, the administrator statistics and the
--- machine-installer download of AdministratorOperations (the AdministratorOperations part of
--- issue 13). Called from AdministratorOperations.cs.
+-- machine-installer download of AdministratorOperations. Called from AdministratorOperations.cs.
 
 DROP TABLE IF EXISTS Firmwares;
 CREATE TABLE Firmwares (

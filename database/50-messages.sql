@@ -1,5 +1,5 @@
 -- Messages (to users, sites, machines and program updates), read marks, dealer news,
--- feature requests with attachments, and manuals. Issue 10.
+-- feature requests with attachments, and manuals.
 -- A message reaches a user when it is sent to all users (program update), to the user, to a
 -- site the user works on (WorksOnSite), or, where a machine is named, to that machine.
 

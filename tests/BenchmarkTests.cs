@@ -7,7 +7,7 @@ using Xunit;
 namespace ZalriVia.DatabaseOperationsZalriViaCloud.Tests
 {
     /// <summary>
-    /// Benchmarks, accuracy standards, accuracy tests and report rules (issue 8).
+    /// Benchmarks, accuracy standards, accuracy tests and report rules.
     /// </summary>
     public class BenchmarkTests
     {

@@ -12,7 +12,7 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud.Tests
 {
     /// <summary>
     /// Firmware, administrator statistics and the machine-installer download of
-    /// AdministratorOperations (issue 13). In the collection of the other tests that store machine
+    /// AdministratorOperations. In the collection of the other tests that store machine
     /// installers, as each of them needs its own installer to be the newest for a moment.
     /// </summary>
     [Collection("Machine installers")]

@@ -9,7 +9,7 @@ using ZalriViaIOMethods;
 namespace ZalriVia.DatabaseOperationsZalriViaCloud.Tests
 {
     /// <summary>
-    /// Folder structures of a company and the export of folders with their plans (issue 7).
+    /// Folder structures of a company and the export of folders with their plans.
     /// </summary>
     public class FolderTests
     {

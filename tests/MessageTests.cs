@@ -10,7 +10,7 @@ using ZalriViaIOMethods;
 namespace ZalriVia.DatabaseOperationsZalriViaCloud.Tests
 {
     /// <summary>
-    /// Messages, dealer news, feature requests and manuals (issue 10). One class, so its tests run one
+    /// Messages, dealer news, feature requests and manuals. One class, so its tests run one
     /// after another: unread counts include program updates, which reach every user.
     /// </summary>
     public class MessageTests : IDisposable

@@ -10,7 +10,7 @@ using ZalriViaIOMethods;
 namespace ZalriVia.DatabaseOperationsZalriViaCloud.Tests
 {
     /// <summary>
-    /// Plans and documentation files of a site (issue 6).
+    /// Plans and documentation files of a site.
     /// </summary>
     public class PlanTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 namespace ZalriVia.DatabaseOperationsZalriViaCloud.Tests
 {
     /// <summary>
-    /// Sites, the users on them, and the code lists of companies and sites (issue 5).
+    /// Sites, the users on them, and the code lists of companies and sites.
     /// </summary>
     public class SiteTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace ZalriVia.DatabaseOperationsZalriViaCloud.Tests
 {
     /// <summary>
-    /// Users, companies and access rights (issue 4).
+    /// Users, companies and access rights.
     /// </summary>
     public class UserCompanyTests
     {
