@@ -29,12 +29,12 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud {
                         // Column 1 is stored as a smallint and is cast straight to the component
                         // enum. An unknown value becomes an unnamed enum value rather than an
                         // error.
-                        lfc.HardwareModel = ((GnssRoverComponentId)(lsdr.GetInt16(1)));
+                        lfc.HardwareModel = (GnssRoverComponentId)lsdr.GetInt16(1);
                         lfc.VersionNumber = lsdr.GetString(2);
                         lfc.TimeUpLoaded = new ZalriViaTimeAndPlace.TimeDP.DateTimeDP(lsdr.GetDateTime(3));
                         // Importance is stored as a smallint and is cast straight to the enum in
                         // the same way.
-                        lfc.Importance = ((ClassDefinitions.FirmwareClass.ImportanceEnum)(lsdr.GetInt16(4)));
+                        lfc.Importance = (ClassDefinitions.FirmwareClass.ImportanceEnum)lsdr.GetInt16(4);
                         lfcl.Add(lfc);
                     }
                 }
@@ -106,7 +106,7 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud {
                         lSQLComm.Parameters.Add("@FirmwareVersionNumber", SqlDbType.NVarChar).Value = gnssRoverInformation[componentId].CurrentFirmwareVersion;
                         // The hardware model comes from the ComponentId of the information value,
                         // not from the dictionary key.
-                        lSQLComm.Parameters.Add("@HardwareModel", SqlDbType.SmallInt).Value = (short)(gnssRoverInformation[componentId].ComponentId);
+                        lSQLComm.Parameters.Add("@HardwareModel", SqlDbType.SmallInt).Value = (short)gnssRoverInformation[componentId].ComponentId;
                         lSQLComm.ExecuteNonQuery();
                     }
                 }
@@ -165,7 +165,7 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud {
                         lfc.ID = lsdr.GetInt64(0);
                         lfc.VersionNumber = lsdr.GetString(1);
                         lfc.TimeUpLoaded = new ZalriViaTimeAndPlace.TimeDP.DateTimeDP(lsdr.GetDateTime(2));
-                        lfc.Importance = ((ClassDefinitions.FirmwareClass.ImportanceEnum)(lsdr.GetInt16(3)));
+                        lfc.Importance = (ClassDefinitions.FirmwareClass.ImportanceEnum)lsdr.GetInt16(3);
                         // This result set has no model column, so every firmware gets the model
                         // that was asked for.
                         lfc.HardwareModel = hardwareModel;
@@ -440,7 +440,7 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud {
                             // users, so the average is that total divided by the user count,
                             // rounded to whole seconds. For example, 3600 over 12 users gives 300.
                             // A country with no users shows 0.
-                            lstr[2] = (lUsers > 0 ? Math.Round((((double)(ltim)) / ((double)(lUsers))), 0) : 0).ToString();
+                            lstr[2] = (lUsers > 0 ? Math.Round((double)ltim / lUsers, 0) : 0).ToString();
                             lDataBaseAndServerInfo.Add(lstr);
                             
                             lstr = new string[3];

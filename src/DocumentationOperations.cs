@@ -268,7 +268,7 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
 
                         // True if any returned row has a first column greater than 0. No rows
                         // means false.
-                        if ((int)reader.GetInt32(0) > 0)
+                        if (reader.GetInt32(0) > 0)
                         {
                             use = true;
                         }

@@ -233,8 +233,6 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
         /// </summary>
         public static bool DoesSiteNameExist(String siteName, long companyID)
         {
-            SiteClass siteClass = new SiteClass();
-
             int count;
             bool exists = false;
 
@@ -330,7 +328,7 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
                                 {
                                     // A stored 0 is mapped to EPQ45Encoder, the same as NULL, so 0
                                     // never reaches the enum as a separate value.
-                                    if (reader.GetByte(11) == (byte)0)
+                                    if (reader.GetByte(11) == 0)
                                         siteClass.DocumentationFormatToExport = SiteClass.DocumentationFormatToExportEnum.EPQ45Encoder;
                                     else
                                         siteClass.DocumentationFormatToExport = (SiteClass.DocumentationFormatToExportEnum)reader.GetByte(11);
@@ -409,7 +407,7 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
                                     siteClass.DocumentationFormatToExport = SiteClass.DocumentationFormatToExportEnum.EPQ45Encoder;
                                 else
                                 {
-                                    if (reader.GetByte(11) == (byte)0)
+                                    if (reader.GetByte(11) == 0)
                                         siteClass.DocumentationFormatToExport = SiteClass.DocumentationFormatToExportEnum.EPQ45Encoder;
                                     else
                                         siteClass.DocumentationFormatToExport = (SiteClass.DocumentationFormatToExportEnum)reader.GetByte(11);
@@ -1638,7 +1636,7 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
                             else
                             {
                                 // A stored 0 maps to EPQ45Encoder, the same as NULL.
-                                if (reader.GetByte(9) == (byte)0)
+                                if (reader.GetByte(9) == 0)
                                     site.DocumentationFormatToExport = SiteClass.DocumentationFormatToExportEnum.EPQ45Encoder;
                                 else
                                     site.DocumentationFormatToExport = (SiteClass.DocumentationFormatToExportEnum)reader.GetByte(9);
