@@ -39,7 +39,7 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
             }
 
             UserClass[] usersWithRightsSitesAndCompany = new UserClass[0];
-            AccessRightsClass[] userAccessRights2 = new AccessRightsClass[0];
+            AccessRightsClass[] accessRightsUsers = new AccessRightsClass[0];
             CompanyClass[] companiesWithRightsSitesAndCompany = new CompanyClass[0];
             AccessRightsClass[] companyAccessRights = new AccessRightsClass[0];
             CompanyClass[] companyGivingRightsUsers = new CompanyClass[0];
@@ -48,7 +48,7 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
             // Grants are collected from the site's company and from every sub-company of it. A
             // grant made anywhere in that tree therefore counts toward this site.
             GetUsersAndCompaniesThatHaveAccessToCompanyAndSubCompanies(siteToGetRightsOn.CompanyID, ref usersWithRightsSitesAndCompany,
-             ref userAccessRights2, ref companiesWithRightsSitesAndCompany, ref companyAccessRights,
+             ref accessRightsUsers, ref companiesWithRightsSitesAndCompany, ref companyAccessRights,
              ref companyGivingRightsUsers, ref companyGivingRightsCompanies);
 
             int count;
@@ -62,13 +62,13 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
                 // rights but never remove them.
                 if (usersWithRightsSitesAndCompany[count].ID == userGettingRights.ID)
                 {
-                    if (userAccessRights2[count].UpLoadPlanFiles)
+                    if (accessRightsUsers[count].UpLoadPlanFiles)
                     {
                         userAccessRights.UpLoadPlanFiles = true;
                     }
 
                     // Site administration implies plan upload, so both are set together.
-                    if (userAccessRights2[count].SiteAdministration)
+                    if (accessRightsUsers[count].SiteAdministration)
                     {
                         userAccessRights.SiteAdministration = true;
                         userAccessRights.UpLoadPlanFiles = true;

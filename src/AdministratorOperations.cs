@@ -341,70 +341,70 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud {
             string[] lstr;
             using (SqlCommand Cmd = new SqlCommand("SelectFareClassCalculation", dPOfficeConnection)) {
                 Cmd.CommandType = System.Data.CommandType.StoredProcedure;
-                using (SqlDataReader tsdr = Cmd.ExecuteReader()) {
-                    while (tsdr.Read()) {
+                using (SqlDataReader lsdr = Cmd.ExecuteReader()) {
+                    while (lsdr.Read()) {
                         lstr = new string[3];
                         // Shown as "first(second)", for example "Name(Code)".
-                        lstr[0] = (tsdr.GetString(0) + ("(" + (tsdr.GetString(1) + ")")));
-                        lstr[1] = ("Geschwindigkeitsfaktor " + tsdr.GetString(2));
-                        lstr[2] = (tsdr.GetInt32(3) + " Bus Stops");
+                        lstr[0] = (lsdr.GetString(0) + ("(" + (lsdr.GetString(1) + ")")));
+                        lstr[1] = ("Geschwindigkeitsfaktor " + lsdr.GetString(2));
+                        lstr[2] = (lsdr.GetInt32(3) + " Bus Stops");
                         lDataBaseAndServerInfo.Add(lstr);
                     }
                 }
             }
             using (SqlCommand Cmd = new SqlCommand("SelectDataBaseServerInfo", dPOfficeConnection)) {
                 Cmd.CommandType = System.Data.CommandType.StoredProcedure;
-                using (SqlDataReader ssdr = Cmd.ExecuteReader()) {
-                    while (ssdr.Read()) {
+                using (SqlDataReader lsdr = Cmd.ExecuteReader()) {
+                    while (lsdr.Read()) {
                         lstr = new string[3];
-                        lstr[0] = ("Server " + ssdr.GetString(4));
-                        lstr[1] = ("Database " + ssdr.GetString(5));
+                        lstr[0] = ("Server " + lsdr.GetString(4));
+                        lstr[1] = ("Database " + lsdr.GetString(5));
                         // The size is shown as the decimal value of column 3 followed by " MB",
                         // with no rounding.
-                        lstr[2] = ("Size " + ssdr.GetDecimal(3).ToString() + " MB");
+                        lstr[2] = ("Size " + lsdr.GetDecimal(3).ToString() + " MB");
                         lDataBaseAndServerInfo.Add(lstr);
                     }
                 }
             }
             using (SqlCommand Cmd = new SqlCommand("SelectMiscDataBaseInfo", dPOfficeConnection)) {
                 Cmd.CommandType = System.Data.CommandType.StoredProcedure;
-                using (SqlDataReader xsdr = Cmd.ExecuteReader()) {
+                using (SqlDataReader lsdr = Cmd.ExecuteReader()) {
                     // Each row of this result set becomes seven label/value rows, taken from
                     // columns 0 to 6 in order, with the third cell empty.
-                    while (xsdr.Read()) {
+                    while (lsdr.Read()) {
                         lstr = new string[3];
                         lstr[0] = "Speed Factor";
-                        lstr[1] = xsdr.GetInt32(0).ToString();
+                        lstr[1] = lsdr.GetInt32(0).ToString();
                         lstr[2] = string.Empty;
                         lDataBaseAndServerInfo.Add(lstr);
                         lstr = new string[3];
                         lstr[0] = "Average Speed Factor Weight";
-                        lstr[1] = xsdr.GetInt32(1).ToString();
+                        lstr[1] = lsdr.GetInt32(1).ToString();
                         lstr[2] = string.Empty;
                         lDataBaseAndServerInfo.Add(lstr);
                         lstr = new string[3];
                         lstr[0] = "Speed Factor Decrease";
-                        lstr[1] = xsdr.GetInt32(2).ToString();
+                        lstr[1] = lsdr.GetInt32(2).ToString();
                         lstr[2] = string.Empty;
                         lDataBaseAndServerInfo.Add(lstr);
                         lstr = new string[3];
                         lstr[0] = "Foreground Count Down Decrease";
-                        lstr[1] = xsdr.GetInt32(3).ToString();
+                        lstr[1] = lsdr.GetInt32(3).ToString();
                         lstr[2] = string.Empty;
                         lDataBaseAndServerInfo.Add(lstr);
                         lstr = new string[3];
                         lstr[0] = "Background Count Down Decrease";
-                        lstr[1] = xsdr.GetInt32(4).ToString();
+                        lstr[1] = lsdr.GetInt32(4).ToString();
                         lstr[2] = string.Empty;
                         lDataBaseAndServerInfo.Add(lstr);
                         lstr = new string[3];
                         lstr[0] = "Logging Time Factor Change";
-                        lstr[1] = xsdr.GetInt32(5).ToString();
+                        lstr[1] = lsdr.GetInt32(5).ToString();
                         lstr[2] = string.Empty;
                         lDataBaseAndServerInfo.Add(lstr);
                         lstr = new string[3];
                         lstr[0] = "Transmit Interval";
-                        lstr[1] = xsdr.GetInt32(6).ToString();
+                        lstr[1] = lsdr.GetInt32(6).ToString();
                         lstr[2] = string.Empty;
                         lDataBaseAndServerInfo.Add(lstr);
                     }
@@ -421,18 +421,18 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud {
                 Cmd.Parameters.Add("@CountryCode", System.Data.SqlDbType.NVarChar);
                 for (int i = 0; (i < lCountries.Length); i++) {
                     Cmd.Parameters["@CountryCode"].Value = lCountries[i];
-                    using (SqlDataReader tsdr = Cmd.ExecuteReader()) {
-                        while (tsdr.Read()) {
+                    using (SqlDataReader lsdr = Cmd.ExecuteReader()) {
+                        while (lsdr.Read()) {
                             const string lseconds = "seconds";
                             lstr = new string[3];
                             // Every row for a country starts with that country's display name, so
                             // the country groups can be read in the output.
                             lstr[0] = ZalriViaTimeAndPlace.Countries.CountryMethods.GetDisplayName(lCountries[i]);
                             lstr[1] = WordsDP.Users;
-                            int lUsers = tsdr.GetInt32(0);
+                            int lUsers = lsdr.GetInt32(0);
                             lstr[2] = lUsers.ToString();
                             lDataBaseAndServerInfo.Add(lstr);
-                            long ltim = tsdr.GetInt64(1);
+                            long lTotalSeconds = lsdr.GetInt64(1);
                             lstr = new string[3];
                             lstr[0] = ZalriViaTimeAndPlace.Countries.CountryMethods.GetDisplayName(lCountries[i]);
                             lstr[1] = ("Average " + lseconds);
@@ -440,38 +440,38 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud {
                             // users, so the average is that total divided by the user count,
                             // rounded to whole seconds. For example, 3600 over 12 users gives 300.
                             // A country with no users shows 0.
-                            lstr[2] = (lUsers > 0 ? Math.Round((double)ltim / lUsers, 0) : 0).ToString();
+                            lstr[2] = (lUsers > 0 ? Math.Round((double)lTotalSeconds / lUsers, 0) : 0).ToString();
                             lDataBaseAndServerInfo.Add(lstr);
                             
                             lstr = new string[3];
                             lstr[0] = ZalriViaTimeAndPlace.Countries.CountryMethods.GetDisplayName(lCountries[i]);
                             lstr[1] = WordsDP.Companies;
-                            lstr[2] = tsdr.GetInt32(2).ToString();
+                            lstr[2] = lsdr.GetInt32(2).ToString();
                             lDataBaseAndServerInfo.Add(lstr);
                             lstr = new string[3];
                             lstr[0] = ZalriViaTimeAndPlace.Countries.CountryMethods.GetDisplayName(lCountries[i]);
                             lstr[1] = WordsDP.Site;
-                            lstr[2] = tsdr.GetInt32(3).ToString();
+                            lstr[2] = lsdr.GetInt32(3).ToString();
                             lDataBaseAndServerInfo.Add(lstr);
                             lstr = new string[3];
                             lstr[0] = ZalriViaTimeAndPlace.Countries.CountryMethods.GetDisplayName(lCountries[i]);
                             lstr[1] = WordsDP.Plans;
-                            lstr[2] = tsdr.GetInt32(4).ToString();
+                            lstr[2] = lsdr.GetInt32(4).ToString();
                             lDataBaseAndServerInfo.Add(lstr);
                             lstr = new string[3];
                             lstr[0] = ZalriViaTimeAndPlace.Countries.CountryMethods.GetDisplayName(lCountries[i]);
                             lstr[1] = WordsDP.Documentation_Documentation;
-                            lstr[2] = tsdr.GetInt32(5).ToString();
+                            lstr[2] = lsdr.GetInt32(5).ToString();
                             lDataBaseAndServerInfo.Add(lstr);
                             lstr = new string[3];
                             lstr[0] = ZalriViaTimeAndPlace.Countries.CountryMethods.GetDisplayName(lCountries[i]);
                             lstr[1] = WordsDP.Backups;
-                            lstr[2] = tsdr.GetInt32(6).ToString();
+                            lstr[2] = lsdr.GetInt32(6).ToString();
                             lDataBaseAndServerInfo.Add(lstr);
                             lstr = new string[3];
                             lstr[0] = ZalriViaTimeAndPlace.Countries.CountryMethods.GetDisplayName(lCountries[i]);
                             lstr[1] = WordsDP.Kits;
-                            lstr[2] = tsdr.GetInt32(7).ToString();
+                            lstr[2] = lsdr.GetInt32(7).ToString();
                             lDataBaseAndServerInfo.Add(lstr);
                         }
                     }

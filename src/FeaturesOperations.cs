@@ -39,15 +39,15 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
                                 // Columns by position: 0 ID, 1 subject, 2 uploader ID, 3 creation
                                 // time, 4 uploader name, 5 attachment count. A NULL in any of them
                                 // throws, since the typed getters are used without a null check.
-                                FeaturesClass features1 = new FeaturesClass(reader.GetInt64(0));
-                                features1.Subject = reader.GetString(1);
+                                FeaturesClass feature = new FeaturesClass(reader.GetInt64(0));
+                                feature.Subject = reader.GetString(1);
                                 // Every row is tagged as a feature whatever the server stores.
-                                features1.FeaturesType = TypeOfFeatures.Feature;
-                                features1.UserIDUploadeder = reader.GetInt64(2);
-                                features1.TimeMade = new ZalriViaTimeAndPlace.TimeDP.DateTimeDP(reader.GetDateTime(3));
-                                features1.UsernameOfUploader = reader.GetString(4);
-                                features1.Attachments = reader.GetInt32(5);
-                                features.Add(features1);
+                                feature.FeaturesType = TypeOfFeatures.Feature;
+                                feature.UserIDUploadeder = reader.GetInt64(2);
+                                feature.TimeMade = new ZalriViaTimeAndPlace.TimeDP.DateTimeDP(reader.GetDateTime(3));
+                                feature.UsernameOfUploader = reader.GetString(4);
+                                feature.Attachments = reader.GetInt32(5);
+                                features.Add(feature);
                             }
                         }
                     }
@@ -62,14 +62,14 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
                         {
                             while (reader.Read())
                             {
-                                FeaturesClass features1 = new FeaturesClass(reader.GetInt64(0));
-                                features1.Subject = reader.GetString(1);
-                                features1.FeaturesType = TypeOfFeatures.Feature;
-                                features1.UserIDUploadeder = reader.GetInt64(2);
-                                features1.TimeMade = new ZalriViaTimeAndPlace.TimeDP.DateTimeDP(reader.GetDateTime(3));
-                                features1.UsernameOfUploader = reader.GetString(4);
-                                features1.Attachments = reader.GetInt32(5);
-                                features.Add(features1);
+                                FeaturesClass feature = new FeaturesClass(reader.GetInt64(0));
+                                feature.Subject = reader.GetString(1);
+                                feature.FeaturesType = TypeOfFeatures.Feature;
+                                feature.UserIDUploadeder = reader.GetInt64(2);
+                                feature.TimeMade = new ZalriViaTimeAndPlace.TimeDP.DateTimeDP(reader.GetDateTime(3));
+                                feature.UsernameOfUploader = reader.GetString(4);
+                                feature.Attachments = reader.GetInt32(5);
+                                features.Add(feature);
                             }
                         }
                     }
@@ -112,35 +112,35 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
             using (SqlConnection dPOfficeConnection = new SqlConnection(RemoteDatabaseStrings.ConnectionStringZalriViaOfficeDatabase))
             {
                 dPOfficeConnection.Open();
-                using (SqlCommand getFeaturesCommand = new SqlCommand("ZalriViaInsertFeatures", dPOfficeConnection))
+                using (SqlCommand insertFeaturesCommand = new SqlCommand("ZalriViaInsertFeatures", dPOfficeConnection))
                 {
-                    getFeaturesCommand.CommandType = System.Data.CommandType.StoredProcedure;
-                    getFeaturesCommand.Parameters.Add("ID", System.Data.SqlDbType.BigInt);
-                    getFeaturesCommand.Parameters["ID"].Direction = System.Data.ParameterDirection.Output;
-                    getFeaturesCommand.Parameters.Add("Subject", System.Data.SqlDbType.NVarChar).Value = featuresClass.Subject;
-                    getFeaturesCommand.Parameters.Add("Body", System.Data.SqlDbType.NVarChar).Value = featuresClass.Body;
-                    getFeaturesCommand.Parameters.Add("UserID", System.Data.SqlDbType.BigInt).Value = userIDUploader;
-                    getFeaturesCommand.ExecuteNonQuery();
+                    insertFeaturesCommand.CommandType = System.Data.CommandType.StoredProcedure;
+                    insertFeaturesCommand.Parameters.Add("ID", System.Data.SqlDbType.BigInt);
+                    insertFeaturesCommand.Parameters["ID"].Direction = System.Data.ParameterDirection.Output;
+                    insertFeaturesCommand.Parameters.Add("Subject", System.Data.SqlDbType.NVarChar).Value = featuresClass.Subject;
+                    insertFeaturesCommand.Parameters.Add("Body", System.Data.SqlDbType.NVarChar).Value = featuresClass.Body;
+                    insertFeaturesCommand.Parameters.Add("UserID", System.Data.SqlDbType.BigInt).Value = userIDUploader;
+                    insertFeaturesCommand.ExecuteNonQuery();
                     // The ID must be read after execution, because only then does the output
                     // parameter hold the value the procedure assigned.
-                    ID = (long)getFeaturesCommand.Parameters["ID"].Value;
+                    ID = (long)insertFeaturesCommand.Parameters["ID"].Value;
                 }
-                using (SqlCommand getFeaturesCommand = new SqlCommand("ZalriViaInsertAttachments", dPOfficeConnection))
+                using (SqlCommand insertAttachmentsCommand = new SqlCommand("ZalriViaInsertAttachments", dPOfficeConnection))
                 {
-                    getFeaturesCommand.CommandType = System.Data.CommandType.StoredProcedure;
-                    getFeaturesCommand.Parameters.Add("ID", System.Data.SqlDbType.BigInt).Value = ID;
+                    insertAttachmentsCommand.CommandType = System.Data.CommandType.StoredProcedure;
+                    insertAttachmentsCommand.Parameters.Add("ID", System.Data.SqlDbType.BigInt).Value = ID;
                     // The command and its parameters are built once and reused; only the name and
                     // data values change for each file.
-                    getFeaturesCommand.Parameters.Add("AttachmentName", System.Data.SqlDbType.NVarChar);
-                    getFeaturesCommand.Parameters.Add("AttachmentData", System.Data.SqlDbType.VarBinary);
+                    insertAttachmentsCommand.Parameters.Add("AttachmentName", System.Data.SqlDbType.NVarChar);
+                    insertAttachmentsCommand.Parameters.Add("AttachmentData", System.Data.SqlDbType.VarBinary);
                     // An empty list inserts no attachments, while a null list throws only after
                     // the request row is already saved.
                     for (int i = 0; i < attachmentPaths.Count; i++)
                     {
                         // Only the file name is stored, so "C:\docs\a.png" is saved as "a.png".
-                        getFeaturesCommand.Parameters["AttachmentName"].Value = Path.GetFileName(attachmentPaths[i]);
-                        getFeaturesCommand.Parameters["AttachmentData"].Value = FileMethods.ReadAllBytes(attachmentPaths[i]);
-                        getFeaturesCommand.ExecuteNonQuery();
+                        insertAttachmentsCommand.Parameters["AttachmentName"].Value = Path.GetFileName(attachmentPaths[i]);
+                        insertAttachmentsCommand.Parameters["AttachmentData"].Value = FileMethods.ReadAllBytes(attachmentPaths[i]);
+                        insertAttachmentsCommand.ExecuteNonQuery();
                     }
                 }
             }

@@ -18,18 +18,18 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
         public static DateTime GetSystemUTCTime()
         {
             DateTime systemUTCTimeDateTime = DateTime.Now;
-            using (SqlConnection programSettingsConnection = new SqlConnection(RemoteDatabaseStrings.ConnectionStringZalriViaOfficeDatabase))
+            using (SqlConnection dPOfficeConnection = new SqlConnection(RemoteDatabaseStrings.ConnectionStringZalriViaOfficeDatabase))
             {
-                programSettingsConnection.Open();
-                systemUTCTimeDateTime = GetSystemUTCTime(programSettingsConnection);
+                dPOfficeConnection.Open();
+                systemUTCTimeDateTime = GetSystemUTCTime(dPOfficeConnection);
             }
             return systemUTCTimeDateTime;
         }
-        public static DateTime GetSystemUTCTime(SqlConnection programSettingsConnection)
+        public static DateTime GetSystemUTCTime(SqlConnection dPOfficeConnection)
         {
             // The local time, not UTC, is kept only when the query returns no row.
             DateTime systemUTCTimeDateTime = DateTime.Now;
-            using (SqlCommand getUTCTimeSqlCommand = new SqlCommand("SELECT SYSUTCDATETIME()", programSettingsConnection))
+            using (SqlCommand getUTCTimeSqlCommand = new SqlCommand("SELECT SYSUTCDATETIME()", dPOfficeConnection))
             {
                 using (SqlDataReader reader = getUTCTimeSqlCommand.ExecuteReader())
                 {

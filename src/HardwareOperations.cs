@@ -222,19 +222,19 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
             }
         }
 
-        private static void AddAllPartNumbers(ref HardwareSetupClass hardwareSetupClasses, SqlConnection connection)
+        private static void AddAllPartNumbers(ref HardwareSetupClass hardwareSetupClass, SqlConnection connection)
         {
             using (SqlCommand commandPartNumber = new SqlCommand(DatabaseNames.StoredProceduresZalriViaWeb.SelectPartNumberFromHardwareSetupPartNumber, connection))
             {
                 commandPartNumber.CommandType = System.Data.CommandType.StoredProcedure;
                 commandPartNumber.Parameters.Add(DatabaseNames.ParametersZalriViaWeb.HardwareSetupID, SqlDbType.BigInt);
-                commandPartNumber.Parameters[DatabaseNames.ParametersZalriViaWeb.HardwareSetupID].Value = hardwareSetupClasses.ID;
+                commandPartNumber.Parameters[DatabaseNames.ParametersZalriViaWeb.HardwareSetupID].Value = hardwareSetupClass.ID;
                 using (SqlDataReader reader = commandPartNumber.ExecuteReader())
                 {
                     while (reader.Read())
                     {
                         // PartNumbers.Add throws if the same key comes back twice.
-                        hardwareSetupClasses.PartNumbers.Add(reader.GetInt64(0), reader.GetString(1));
+                        hardwareSetupClass.PartNumbers.Add(reader.GetInt64(0), reader.GetString(1));
                     }
                 }
             }

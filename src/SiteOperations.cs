@@ -2006,17 +2006,17 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
                     for (int i = 0; i < correctionLogList.Count; i++)
                     {
                         cmd.Parameters["@machineSerialNumber"].Value = correctionLogList[i].CoordinatorSerial;
-                        long companyID2 = 2;
+                        long logCompanyID = 2;
                         string companyName = string.Empty;
                         using (SqlDataReader reader = cmd.ExecuteReader())
                         {
                             while (reader.Read())
                             {
-                                companyID2 = reader.GetInt64(0);
+                                logCompanyID = reader.GetInt64(0);
                                 companyName = reader.GetString(1);
                             }
                         }
-                        correctionLogList[i].CompanyID = companyID2;
+                        correctionLogList[i].CompanyID = logCompanyID;
                         correctionLogList[i].CompanyName = companyName;
                     }
                 }

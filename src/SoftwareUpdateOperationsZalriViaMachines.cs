@@ -273,7 +273,7 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
                 {
                     command.CommandType = CommandType.StoredProcedure;
 
-                    ArrayList datesAsString = new ArrayList();
+                    ArrayList storedPaths = new ArrayList();
                     int i;
 
                     reader = command.ExecuteReader();
@@ -281,7 +281,7 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
                     {
                         while (reader.Read() == true)
                         {
-                            datesAsString.Add(reader.GetString(0));
+                            storedPaths.Add(reader.GetString(0));
                         }
                         reader.Close();
                     }
@@ -289,7 +289,7 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
                     // Convert and put a value in the exists variable.
                     string[] filesInZalriViaMachineControle;
 
-                    filesInZalriViaMachineControle = (string[])datesAsString.ToArray(typeof(string));
+                    filesInZalriViaMachineControle = (string[])storedPaths.ToArray(typeof(string));
 
                     for (i = 0; i < files.Length; i++)
                     {

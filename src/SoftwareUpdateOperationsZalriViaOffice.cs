@@ -172,13 +172,13 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
             SqlDataReader reader = command.ExecuteReader(CommandBehavior.SequentialAccess);
             using (reader)
             {
-                int totalCounter = 0;
+                int batchCounter = 0;
                 while (reader.Read())
                 {
                     // The counter restarts at 1 for each batch, so progress is reported per batch,
                     // not across the whole download.
-                    totalCounter++;
-                    allImages[imageIndex] = reader.ReadImageSQL(0, progressWatcher, totalCounter);
+                    batchCounter++;
+                    allImages[imageIndex] = reader.ReadImageSQL(0, progressWatcher, batchCounter);
                     ++imageIndex;
                 }
             }
@@ -333,7 +333,7 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
                 {
                     command.CommandType = CommandType.StoredProcedure;
 
-                    ArrayList datesAsString = new ArrayList();
+                    ArrayList storedPaths = new ArrayList();
                     int i;
 
                     reader = command.ExecuteReader();
@@ -341,14 +341,14 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
                     {
                         while (reader.Read() == true)
                         {
-                            datesAsString.Add(reader.GetString(0));
+                            storedPaths.Add(reader.GetString(0));
                         }
                         reader.Close();
                     }
 
                     string[] filesInZalriVia;
 
-                    filesInZalriVia = (string[])datesAsString.ToArray(typeof(string));
+                    filesInZalriVia = (string[])storedPaths.ToArray(typeof(string));
 
                     for (i = 0; i < files.Length; i++)
                     {
@@ -472,14 +472,14 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
         public static bool IsThereANewerVersion(Version thisVersion)
         {
             bool newer = false;
-            SqlConnection ZalriViaMachineControlConnection = new SqlConnection(RemoteDatabaseStrings.ConnectionStringZalriViaOfficeDatabase);
-            using (ZalriViaMachineControlConnection)
+            SqlConnection ZalriViaOfficeConnection = new SqlConnection(RemoteDatabaseStrings.ConnectionStringZalriViaOfficeDatabase);
+            using (ZalriViaOfficeConnection)
             {
-                SqlCommand command = new SqlCommand(RemoteDatabaseStrings.StoredProcedureGetZalriViaOfficeSoftwareUpdateVersionNumberForMSI, ZalriViaMachineControlConnection);
+                SqlCommand command = new SqlCommand(RemoteDatabaseStrings.StoredProcedureGetZalriViaOfficeSoftwareUpdateVersionNumberForMSI, ZalriViaOfficeConnection);
                 using (command)
                 {
                     command.CommandType = CommandType.StoredProcedure;
-                    ZalriViaMachineControlConnection.Open();
+                    ZalriViaOfficeConnection.Open();
                     SqlDataReader reader = command.ExecuteReader();
                     using (reader)
                     {
@@ -505,8 +505,8 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
         /// </summary>
         public static void UploadNewZalriViaOfficeMSIUpdate(Version newZalriViaRemoteDataBaseVersion, string msiPath)
         {
-            SqlConnection ZalriViaMachineControlConnection = new SqlConnection(RemoteDatabaseStrings.ConnectionStringZalriViaOfficeDatabase);
-            using (ZalriViaMachineControlConnection)
+            SqlConnection ZalriViaOfficeConnection = new SqlConnection(RemoteDatabaseStrings.ConnectionStringZalriViaOfficeDatabase);
+            using (ZalriViaOfficeConnection)
             {
                 SqlCommand command = new SqlCommand(RemoteDatabaseStrings.StoredProcedureInsertNewVersionOfZalriViaOfficeMSIInstaller);
                 using (command)
@@ -515,11 +515,11 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
                     command.Parameters.Add("@DPDatabaseOfficeVersion", SqlDbType.NVarChar).Value = newZalriViaRemoteDataBaseVersion.ToString();
                     command.Parameters.Add("@name", SqlDbType.NVarChar).Value = Path.GetFileName(msiPath);
                     command.Parameters.Add("@bytes", SqlDbType.Image).Value = FileMethods.ReadAllBytes(msiPath);
-                    command.Connection = ZalriViaMachineControlConnection;
-                    ZalriViaMachineControlConnection.Open();
+                    command.Connection = ZalriViaOfficeConnection;
+                    ZalriViaOfficeConnection.Open();
                     command.ExecuteNonQuery();
                 }
-                ZalriViaMachineControlConnection.Close();
+                ZalriViaOfficeConnection.Close();
             }
         }
         #endregion
@@ -534,15 +534,15 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
         {
             previousZalriViaRemoteDatabaseExeVersion = new Version();
 
-            SqlConnection ZalriViaMachineControlConnection = new SqlConnection(RemoteDatabaseStrings.ConnectionStringZalriViaOfficeDatabase);
-            using (ZalriViaMachineControlConnection)
+            SqlConnection ZalriViaOfficeConnection = new SqlConnection(RemoteDatabaseStrings.ConnectionStringZalriViaOfficeDatabase);
+            using (ZalriViaOfficeConnection)
             {
-                SqlCommand command = new SqlCommand(RemoteDatabaseStrings.StoredProcedureGetZalriViaOfficeSoftwareUpdateVersionNumberForMSI, ZalriViaMachineControlConnection);
+                SqlCommand command = new SqlCommand(RemoteDatabaseStrings.StoredProcedureGetZalriViaOfficeSoftwareUpdateVersionNumberForMSI, ZalriViaOfficeConnection);
                 using (command)
                 {
                     command.CommandType = CommandType.StoredProcedure;
 
-                    ZalriViaMachineControlConnection.Open();
+                    ZalriViaOfficeConnection.Open();
                     SqlDataReader reader = command.ExecuteReader();
                     using (reader)
                     {
