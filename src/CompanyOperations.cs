@@ -723,19 +723,19 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
                         // intentional, matching the UserClass signature. Column 7 is not read.
                         UserClass user = new UserClass(sqlReader.GetInt64(1), sqlReader.GetInt64(0));
 
-                        user.Username = sqlReader.GetString(2);
+                        user.Username = sqlReader.GetString(DatabaseColumns.User.UserName);
 
-                        user.CompanyName = sqlReader.GetString(5);
+                        user.CompanyName = sqlReader.GetString(DatabaseColumns.User.CompanyName);
 
-                        user.Country = sqlReader.GetString(6);
+                        user.Country = sqlReader.GetString(DatabaseColumns.User.Country);
 
-                        user.FirstName = sqlReader.GetString(3);
+                        user.FirstName = sqlReader.GetString(DatabaseColumns.User.FirstName);
 
-                        user.FamilyName = sqlReader.GetString(4);
+                        user.FamilyName = sqlReader.GetString(DatabaseColumns.User.FamilyName);
 
-                        user.UserType = (UserType)sqlReader.GetInt16(8);
+                        user.UserType = (UserType)sqlReader.GetInt16(DatabaseColumns.User.UserType);
 
-                        if ((sqlReader.GetBoolean(9) == false) || (filterOutDeleted == false))
+                        if ((sqlReader.GetBoolean(DatabaseColumns.User.IsDeleted) == false) || (filterOutDeleted == false))
                         {
                             userArray.Add(user);
 

@@ -1,7 +1,7 @@
 namespace ZalriVia.DatabaseOperationsZalriViaCloud
 {
     /// <summary>
-    /// Column numbers of the rows the user operations read by name.
+    /// Column numbers of the rows of a company's user list, read by name.
     /// </summary>
     public static class DatabaseColumns
     {
