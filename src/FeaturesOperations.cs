@@ -7,7 +7,8 @@ using ZalriViaIOMethods;
 namespace ZalriVia.DatabaseOperationsZalriViaCloud
 {
     /// <summary>
-    /// Σ CLASS <see cref="FeaturesOperations"/>.
+    /// Feature requests and their attachments. Each public method that takes no connection opens
+    /// and closes its own.
     /// </summary>
     public class FeaturesOperations
     {

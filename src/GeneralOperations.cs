@@ -7,7 +7,7 @@ using ClassDefinitions;
 namespace ZalriVia.DatabaseOperationsZalriViaCloud
 {
     /// <summary>
-    /// Σ CLASS <see cref="GeneralOperations"/>.
+    /// Calls that belong to no one area: the database server's clock and the licences of a company.
     /// </summary>
     public static class GeneralOperations
     {

@@ -50,7 +50,7 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
                     newsClass.UsernameOfUploader = dr.GetString(4);
 
                     newsClass.Attachments = dr.GetInt32(5);
-                    // The sixth column is a count or flag; any value above zero marks the news as
+                    // Column 6 is a count or flag; any value above zero marks the news as
                     // read.
                     newsClass.Read = dr.GetInt32(6)>0;
 
