@@ -1924,13 +1924,13 @@ namespace ZalriVia.DatabaseOperationsZalriViaCloud
                     cmd.Parameters.Add("@machineID", SqlDbType.BigInt).Value = machineID;
 
 
-                    using (SqlDataReader reader1 = cmd.ExecuteReader())
+                    using (SqlDataReader timeReader = cmd.ExecuteReader())
                     {
-                        while (reader1.Read())
+                        while (timeReader.Read())
                         {
                             CorrectionLogClass correctionLog = new CorrectionLogClass();
                             correctionLog.CoordinatorSerial = machineID;
-                            correctionLog.TimeTaken = new DateTimeDP(reader1.GetDateTime(0));
+                            correctionLog.TimeTaken = new DateTimeDP(timeReader.GetDateTime(0));
                             listOfCorrectionLogs.Add(correctionLog);
                         }
                     }
